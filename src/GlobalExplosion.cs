@@ -1,0 +1,122 @@
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+using BattleTech.Renderer;
+using System.Drawing;
+
+namespace EvreRa
+{
+    /// <summary>
+    /// Plays the sound and optional fading light for each explosion size, and starts the matching
+    /// particle effect.
+    /// </summary>
+    public class GlobalExplosion
+    {
+        public static GlobalExplosion instance=new GlobalExplosion();
+
+        public enum ESize
+        {
+            eSmall,
+            eMedium,
+            eLarge,
+            eMax,
+        };
+
+        /// <summary>
+        /// Indexed by ESize; eMax counts the sizes and is never a valid index.
+        /// </summary>
+        private string[] names=new string[3];
+        private Sound[] sounds = new Sound[3];
+        private Lighting.Light[] lights=new Lighting.Light[3];
+
+        public GlobalExplosion()
+        {
+            names[0]="Data/Audio/hit1.wav";
+            names[1]="Data/Audio/hit2.wav";
+            names[2]="Data/Audio/finalex2.wav";
+
+            // Small hits get no light, only sound.
+            lights[0]=null;
+            lights[1]=new Lighting.Light();
+            lights[2]=new Lighting.Light();
+
+            lights[1].color=Color.Orange;
+            lights[1].size=0.5f;
+            lights[1].time=2.0f;
+
+            lights[2].color=Color.Orange;
+            lights[2].size=1.0f;
+            lights[2].time=4.0f;
+        }
+
+
+        public void Explode(Vector3 position, ESize size)
+        {
+            int isize=(int)size;
+            // Sounds are loaded on first use for each size and reused after that.
+            if (sounds[isize]==null)
+            {
+                sounds[isize]=new Sound(names[isize]);
+            }
+
+            Sound.Info info=new Sound.Info();
+            sounds[isize].SetPosition(position);
+            // Pitch varies within about 0.9 to 1.1 so repeated hits do not all sound the same.
+            sounds[isize].SetPitch(0.9f+Rand.FluffFloat()*0.2f);
+            sounds[isize].Play(info);
+
+            if (lights[isize]!=null)
+            {
+                Lighting.instance.AddLight(
+                    position,
+                    lights[isize].size,
+                    lights[isize].time,
+                    Lighting.ExplosionAttenuation,
+                    lights[isize].color);
+            }
+        }
+
+
+        public void AmmoExplosion(Vector3 position)
+        {
+            Dots.Explosion(position, "AmmoExplosion",1.0f);
+
+            Explode(position, ESize.eSmall);
+        }
+
+        public void MechExplosion(Vector3 position)
+        {
+            Explode(position, ESize.eLarge);
+            Dots.Explosion(position, "MechExplosion",1.0f);
+        }
+
+        public void MissileHitWorld(Vector3 position, float amount)
+        {
+            Explode(position, ESize.eSmall);
+            // Clamped to the ground so particles do not start below the surface.
+            if (position.Y<0) position.Y=0;
+            Dots.Explosion(position, "MissileHitWorld",amount);
+        }
+
+        public void LoseChunk(Vector3 position)
+        {
+            Explode(position, ESize.eMedium);
+            Dots.Explosion(position, "LoseChunk",1.0f);
+        }
+
+        public void ObjectHit(Vector3 position, float amount)
+        {
+            Dots.Explosion(position, "ObjectHit",amount*0.5f);
+        }
+
+        public void MechHitGround(Vector3 position, float amount)
+        {
+            position.Y=0;
+            Dots.Explosion(position, "MechHitGround",amount);
+        }
+
+        public void CritialHit(Vector3 position)
+        {
+            Dots.Explosion(position, "CritialHit",1.0f);
+        }
+    }
+}
