@@ -638,7 +638,7 @@ namespace EvreRa
 				{
 					break;
 				}
-				if(finish == State.EState.eFinished)
+				if(finish == State.EState.eComplete)
 				{
 					s.Exit(Info);
 					InactiveCount++;

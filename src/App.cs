@@ -24,6 +24,18 @@ namespace EvreRa
 
 		Phase.EPhase currentPhase;
 
+		public App()
+		{
+			// One entry per key code; Keys values below 256 are the key codes.
+			keyDown = new ArrayList(256);
+			for(int i=0;i<256;i++)
+			{
+				keyDown.Add(false);
+			}
+			phases = new ArrayList((int)Phase.EPhase.eScenarioComplete + 1);
+			phaseInfo = new PhaseInfo();
+		}
+
 		/// <summary>
 		/// Phases are indexed by casting Phase.EPhase to int, so the insertion order here must
 		/// match the enum order exactly. Reordering or inserting a phase breaks SetPhase and
@@ -532,7 +544,7 @@ namespace EvreRa
 						}
 						if(continu)
 						{
-							if(obj.Intersects(rayPosition, rayDirection, out SelectedObject))
+							if(obj.Intersects(rayPosition, rayDirection, ref SelectedObject))
 							{
 								Vector3 distvector = obj.Position;
 								distvector.Subtract(Camera.MainCamera.Position);

@@ -497,6 +497,116 @@ namespace EvreRa {
 				SetStage(EStage.eInGame);
 			}
 		}
+		/// <summary>
+		/// Moves what arrived since the last call into Packets and hands each message to its
+		/// reader. A sent packet comes back to its sender too, so readers skip their own where
+		/// it matters.
+		/// </summary>
+		public void Process() {
+			if (!ShouldProcess()) {
+				return;
+			}
+			lock (this) {
+				Network.instance.Packets.AddRange(Network.instance.NewPackets);
+				Network.instance.NewPackets.Clear();
+			}
+			while (Network.instance.Packets.Count > 0) {
+				Network.Packet packet = (Network.Packet)Network.instance.Packets[0];
+				Network.instance.Packets.RemoveAt(0);
+				packet.StartDecode();
+				processPacket(packet);
+			}
+			ProcessStage();
+		}
+		private void processPacket(Network.Packet packet) {
+			bool own = packet.owner == (int)gameType;
+			switch (packet.message) {
+			case Network.Packet.EMessage.eConnected:
+				if (stage == EStage.eWaitingForOtherPlayer || stage == EStage.eWaitingForConnection) {
+					SetStage(EStage.eStartGame);
+				}
+				break;
+			case Network.Packet.EMessage.eRandomSeed:
+				if (!own) {
+					Rand.Set(packet.getInt());
+				}
+				break;
+			case Network.Packet.EMessage.eChat: Chat.instance.ProcessChat(packet); break;
+			case Network.Packet.EMessage.eTons: GameSetup.instance.SetTonsFromNetwork(packet); break;
+			case Network.Packet.EMessage.eMod: GameSetup.instance.SetModFromNetwork(packet); break;
+			case Network.Packet.EMessage.eModCheck: GameSetup.instance.CheckModsFromNetwork(); break;
+			case Network.Packet.EMessage.eModConfirm: GameSetup.instance.ConfirmModFromNetwork(packet); break;
+			case Network.Packet.EMessage.eRandomPilots: GameSetup.instance.SetRandomPilotsFromNetwork(packet); break;
+			case Network.Packet.EMessage.eWorldType: GameSetup.instance.SetWorldTypeFromNetwork(packet); break;
+			case Network.Packet.EMessage.eTeam: GameSetup.instance.TeamReceived(packet); break;
+			case Network.Packet.EMessage.eSync: {
+				int packetCrc = packet.getInt();
+				int syncStage = packet.getInt();
+				syncs[syncStage]++;
+				receivedCrcs[packet.owner - 1] = packetCrc;
+			}
+			break;
+			case Network.Packet.EMessage.eMove:
+			case Network.Packet.EMessage.eAttack:
+			case Network.Packet.EMessage.eBack:
+				Phase.decodeNetworkPacket(packet);
+				break;
+			case Network.Packet.EMessage.eFire:
+			case Network.Packet.EMessage.eDamagePilot:
+			case Network.Packet.EMessage.eFall:
+			case Network.Packet.EMessage.eFallDamage:
+			case Network.Packet.EMessage.eDamage:
+				if (!own) {
+					logPacket(packet);
+				}
+				break;
+			case Network.Packet.EMessage.eQuit:
+				if (!own) {
+					otherPlayerQuit = true;
+				}
+				break;
+			case Network.Packet.EMessage.eSessionTerminated:
+				otherPlayerQuit = true;
+				break;
+			}
+		}
+		/// <summary>
+		/// An event the other side played: logged for the replay, then played here.
+		/// </summary>
+		private void logPacket(Network.Packet packet) {
+			switch (packet.message) {
+			case Network.Packet.EMessage.eFire: {
+				Log.Fire item = new Log.Fire();
+				Log.instance.AddItem(item);
+				item.ConvertFromNetworkPacket(packet);
+			}
+			break;
+			case Network.Packet.EMessage.eDamagePilot: {
+				Log.DamagePilot item = new Log.DamagePilot();
+				Log.instance.AddItem(item);
+				item.ConvertFromNetworkPacket(packet);
+			}
+			break;
+			case Network.Packet.EMessage.eFall: {
+				Log.Fall item = new Log.Fall();
+				Log.instance.AddItem(item);
+				item.ConvertFromNetworkPacket(packet);
+			}
+			break;
+			case Network.Packet.EMessage.eFallDamage: {
+				Log.FallDamage item = new Log.FallDamage();
+				Log.instance.AddItem(item);
+				item.ConvertFromNetworkPacket(packet);
+			}
+			break;
+			case Network.Packet.EMessage.eDamage: {
+				Log.Damage item = new Log.Damage();
+				Log.instance.AddItem(item);
+				item.ConvertFromNetworkPacket(packet);
+			}
+			break;
+			}
+		}
 		public void resetSync(int stage) {
 			if (Debug.instance.Desync) {
 				Debug.instance.AddDesyncLog("sync reset: {0}\n", stage);

@@ -1,8 +1,6 @@
 using System;
 using Microsoft.DirectX;
 using System.Collections;
-using BattleTech.Renderer;
-using BattleTech.UI;
 
 namespace EvreRa
 {
@@ -194,7 +192,7 @@ namespace EvreRa
                             if (enemy.TheTarget && enemyobj.Clan!=mech.Clan)
                                 score+=10;
 
-                            if (enemy.Status<Object.EStatus.eDamaged)
+                            if (enemy.Status<Mech.EStatus.eHealthy)
                                 score+=10;
 
                             if (enemy.Heat>20)
@@ -385,14 +383,14 @@ namespace EvreRa
             float range=mech.GetMaxRange();
             float averageMinRange=mech.GetAverageMinRange();
 
-            Vector3 facing=Obj.GetFacing(Object.EModelIndex.eTorso);
+            Vector3 facing=Obj.GetFacing(Mech.EModelIndex.eTorso);
             bool jumping=mech.isJumping();
             Vector3 targetPos=Target.Position;
 
             Player player=Player.getPlayer(Obj.Clan);
             // With initiative side eP1, cells are scored against the target's reserved position
             // rather than its current one.
-            if (player.Initiative==Player.ESide.eP1) // allow us to position around reserver targets
+            if (player.Initiative==Player.EInitiative.eFirst) // allow us to position around reserver targets
                 targetPos=Map.getReservedMechPosition(Target);
 
             foreach(Vector3 pos in Cells)

@@ -1,6 +1,5 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using BattleTech.Renderer;
 using System.Drawing;
 
 namespace EvreRa

@@ -140,7 +140,7 @@ namespace EvreRa
 		}
 
 		protected ArrayList panes = new ArrayList(32);
-		protected object target = null;
+		protected Object target = null;
 		protected Vector3 mousepos = Vector3.Empty;
 	
 		public void AddPane(Pane pane)
@@ -261,7 +261,7 @@ namespace EvreRa
 			guiSounds[(int)sound].Play(info);
 		}
 
-		public object Target
+		public Object Target
 		{
 			get
 			{

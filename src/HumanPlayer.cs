@@ -1,6 +1,5 @@
 using System;
 using Microsoft.DirectX;
-using BattleTech.Renderer;
 using System.Windows.Forms;
 
 namespace EvreRa

@@ -2,13 +2,10 @@ using System;
 using Microsoft.DirectX;
 using System.Drawing;
 
-using BattleTech.Collision;
-using BattleTech.Renderer;
 using System.Windows.Forms;
 
 namespace EvreRa
 {
-    using UI;
 
     /// <summary>
     /// Bar showing each side's share of damage this phase. Changes ease over one second.

@@ -4,7 +4,6 @@ using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX;
 using System.Windows.Forms;
 using System.Drawing;
-using BattleTech.Renderer;
 
 namespace EvreRa
 {

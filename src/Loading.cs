@@ -89,6 +89,55 @@ namespace EvreRa
 			}
 		}
 
+		/// <summary>
+		/// One step a frame, so the screen shows each line as its step starts: the queued data
+		/// files (each with its mod), meshes, textures, music, then the game scene, whose screens
+		/// bind their templates once the files are in. Then the main menu.
+		/// </summary>
+		public override void Process(RenderInfo Info)
+		{
+			switch (stage)
+			{
+				case 0:
+					text.Add("Loading data files...");
+					break;
+				case 1:
+					foreach (File f in files)
+					{
+						currentMod = f.mod;
+						Debug.instance.AddLog("loading file " + f.name);
+						new MapLoader().Load(f.name);
+					}
+					currentMod = "";
+					text.Add("Loading meshes...");
+					break;
+				case 2:
+					Meshes.Init(Info.device);
+					Models.Init(Info.device);
+					text.Add("Loading textures...");
+					break;
+				case 3:
+					foreach (string t in textures)
+					{
+						Textures.GetTexture(t, Info.device);
+					}
+					text.Add("Loading music...");
+					break;
+				case 4:
+					Music.Init();
+					text.Add("Starting...");
+					break;
+				default:
+					Trail.Initialise(Info.device);
+					Model.initHighlightedMaterials();
+					Scene.TheApp.Init(Info);
+					Debug.instance.AddLog("loading complete");
+					Scene.SetActiveScene(this, FrontEnd.instance);
+					break;
+			}
+			stage++;
+		}
+
 		public override void Render(RenderInfo Info)
 		{
 			gui.Render(Info.device);

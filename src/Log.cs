@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Microsoft.DirectX;
-using Network;
+using Packet = EvreRa.Network.Packet;
 
 namespace EvreRa
 {

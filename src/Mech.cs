@@ -28,6 +28,11 @@ namespace EvreRa
 			eRightLeg,
 			eTorso,
 		};
+
+		public class NumberFacings
+		{
+			public const int eForward = (int)EModelIndex.eLeftLeg;
+		}
 		#endregion
 
 		public class ModelContainer
@@ -851,7 +856,7 @@ namespace EvreRa
 		{
 			pilot = new Pilot(this);
 
-			if (Scenario.instance.ChoiceType == Scenario.EChoiceType.eAll || 
+			if (Scenario.instance.ChoiceType == Scenario.EChoiceType.eRandom || 
 				(GameSetup.instance.HasRandomPilots && Scenario.instance.ChoiceType == Scenario.EChoiceType.eSelected))			
 			{
 				pilot.PilotingSkill = Rules.instance.GetSkill(Rand.Int1D6("pilotSkill"), Rules.instance.RandomPilotingSkills);
@@ -1133,7 +1138,7 @@ namespace EvreRa
 				}					
 				Player player = Player.getPlayer(Clan);
 				// Move mode...
-				if (player.Initiative == Player.EInitiative.eMoveFirst)
+				if (player.Initiative == Player.EInitiative.eFirst)
 				{
 					// We can't kick this guy, because he has already moved.
 					if (target.AI.MovedThisPhase == 0)

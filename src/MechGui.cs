@@ -5,6 +5,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.DirectSound;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.Direct3DX;
+using Device = Microsoft.DirectX.Direct3D.Device;
 
 namespace EvreRa
 {

@@ -15,6 +15,10 @@ namespace EvreRa {
         /// </summary>
         static public MechViewGui instance = new MechViewGui();
 
+        public MechViewGui() : base("MechViewUI")
+        {
+        }
+
         Pane picture;
         Pane back;
         Pane frame;

@@ -92,7 +92,7 @@ namespace EvreRa {
             public Mesh             mesh;
             public Skeleton         skeleton;
             public Bounds           bounds;
-            public ArrayList        simples;
+            public ArrayList        simples = new ArrayList(4);
             public string           name;
             public string           path;
             public Vector3          scale;

@@ -64,6 +64,27 @@ namespace EvreRa {
             return new Missile();
         }
 
+        /// <summary>
+        /// Called once the launcher has placed and aimed the missile: notes where the flight
+        /// starts and lights its light and dot, if its template has them.
+        /// </summary>
+        public virtual void Init() {
+            startPos = Position;
+            Lighting.Light light = missileTemplate.light;
+            if (light != null) {
+                float[] att = new float[] {light.attenuation.X, light.attenuation.Y, light.attenuation.Z};
+                lightID = Lighting.instance.AddLight(Position, light.size, light.time, att, light.color);
+            }
+            if (missileTemplate.dot != null && Dots.CanAddDot()) {
+                dotID = new Dot();
+                dotID.position = Position;
+                dotID.size = missileTemplate.dot.size;
+                dotID.originalColor = missileTemplate.dot.colour;
+                dotID.life = 1.0f;
+                Dots.dots.Add(dotID);
+            }
+        }
+
         public float Speed { get { return missileTemplate.speed; } }
         public bool Miss { get { return miss; } set { miss = value; } }
         public bool Hit { get { return hit; } set { hit = value; } }

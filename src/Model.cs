@@ -61,6 +61,28 @@ namespace EvreRa
 		public bool				m_bClip;
 		public bool				m_bHidden;
 
+		public Model()
+		{
+		}
+
+		/// <summary>
+		/// Starts unscaled, untextured, unlinked and with one subset to draw; a negative meshIndex
+		/// names a mesh loaded by Meshes.
+		/// </summary>
+		public Model(int meshIndex, string meshName)
+		{
+			this.meshIndex	= meshIndex;
+			this.meshName	= meshName;
+			texture			= "";
+			scale			= new Vector3(1.0f, 1.0f, 1.0f);
+			postScale		= new Vector3(1.0f, 1.0f, 1.0f);
+			World			= Matrix.Identity;
+			PostWorld		= Matrix.Identity;
+			materialMod		= 1.0f;
+			linked			= -1;
+			subObjects		= 1;
+		}
+
 		/// <summary>
 		/// Order matters because highlightIndex picks an entry by position. The default 0 entry is
 		/// only used while m_bHighlighted is set. Material is a struct, so each Add stores a

@@ -3,6 +3,7 @@ using System.Xml.XPath;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectSound;
+using Device = Microsoft.DirectX.Direct3D.Device;
 
 namespace EvreRa
 {

@@ -15,6 +15,21 @@ namespace EvreRa
 		public const int WaterDecal = 4;
 
 		public const int ReservedDecal = 5;
+
+		/// <summary>
+		/// Indexes BiasOffsets; the first entries match the decal numbers above.
+		/// </summary>
+		public enum ERenderBias
+		{
+			eSelected = SelectedDecal,
+			eMove = MoveDecal,
+			eBlip = BlipDecal,
+			eShadow = ShadowDecal,
+			eWater = WaterDecal,
+			eReserved = ReservedDecal,
+			eMechShadow,
+			eMax
+		}
 		
 		public ArrayList BiasOffsets;
 
@@ -35,6 +50,45 @@ namespace EvreRa
 		public int guiGreen;
 		public int guiRed;
 		public Color ShadowColor;
+
+		public RenderUtils()
+		{
+			BlackMaterial.Diffuse = Color.Black;
+			BlackMaterial.Ambient = Color.Black;
+
+			WhiteMaterial.Diffuse = Color.White;
+			WhiteMaterial.Ambient = Color.White;
+
+			DarkGrayMaterial.Diffuse = Color.DarkGray;
+			DarkGrayMaterial.Ambient = Color.DimGray;
+
+			// Shadows are a see-through black; an alpha of 0 would stop them being drawn at all.
+			ShadowColor = Color.FromArgb(110, 0, 0, 0);
+			ShadowMaterial.Diffuse = ShadowColor;
+			ShadowMaterial.Ambient = ShadowColor;
+
+			replayGoodColour = Color.LimeGreen;
+			replayBadColour = Color.Red;
+			GreyedOutColour = Color.FromArgb(90, 90, 90);
+
+			goodColour = Color.FromArgb(60, 220, 60).ToArgb();
+			badColour = Color.FromArgb(150, 40, 40).ToArgb();
+
+			guiGreen = Color.FromArgb(0, 230, 0).ToArgb();
+			guiRed = Color.FromArgb(230, 0, 0).ToArgb();
+
+			// Heights above the surface beneath, small enough not to show as floating but enough to
+			// win the depth test. Markers drawn over others sit higher: blips over the selection
+			// ring, the ring over the move marker, and all of them over shadows and water.
+			BiasOffsets = new ArrayList(new float[(int)ERenderBias.eMax]);
+			BiasOffsets[(int)ERenderBias.eSelected] = 0.02f;
+			BiasOffsets[(int)ERenderBias.eMove] = 0.015f;
+			BiasOffsets[(int)ERenderBias.eBlip] = 0.025f;
+			BiasOffsets[(int)ERenderBias.eShadow] = 0.008f;
+			BiasOffsets[(int)ERenderBias.eWater] = 0.004f;
+			BiasOffsets[(int)ERenderBias.eReserved] = 0.01f;
+			BiasOffsets[(int)ERenderBias.eMechShadow] = 0.006f;
+		}
 
 		/// <summary>
 		/// Maps a hue angle in degrees, 0 to 360, onto a full-brightness RGB wheel. For example, 60

@@ -25,6 +25,33 @@ namespace EvreRa
 		protected float endHeight;
 		protected float currentHeight;
 
+		/// <summary>
+		/// The route is walked at a speed that covers it in getTime() seconds, whatever its length.
+		/// </summary>
+		public State_Move(Object obj, Vector3 dest)
+		{
+			Destination = dest;
+			Steps = new ArrayList(8);
+			path = new Path();
+			path.Owner = obj;
+			path.Route(obj.Position, dest, ref Steps);
+			CurrentStep = 0;
+			CurrentLength = 0;
+
+			startHeight = obj.Position.Y;
+			endHeight = Map.getHeightAt(dest);
+			currentHeight = startHeight;
+
+			float length = 0;
+			for (int i = 0; i < Steps.Count - 1; i++)
+			{
+				Vector3 step = (Vector3)Steps[i + 1];
+				step -= (Vector3)Steps[i];
+				length += step.Length();
+			}
+			Speed = length / getTime();
+		}
+
 		protected virtual float getTime()
 		{
 			return 4;

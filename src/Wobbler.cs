@@ -21,6 +21,27 @@ namespace EvreRa
 		}
 
 
+		/// <summary>
+		/// Starts a new sway with random speeds and swings from the fluff random source, so it
+		/// never touches the synced rolls. Nothing moves until Percent is raised above zero.
+		/// </summary>
+		public void addWobble()
+		{
+			active = true;
+			percent = 0.0f;
+			angle = Vector3.Empty;
+
+			// Radians per second, advanced once per model.
+			speeds.X = 2.0f + Rand.FluffFloat() * 2.0f;
+			speeds.Y = 1.0f + Rand.FluffFloat() * 1.0f;
+			speeds.Z = 2.0f + Rand.FluffFloat() * 2.0f;
+
+			// Swings of up to about 9 degrees about X and Z, and 4 about Y.
+			amounts.X = 0.08f + Rand.FluffFloat() * 0.08f;
+			amounts.Y = 0.03f + Rand.FluffFloat() * 0.04f;
+			amounts.Z = 0.08f + Rand.FluffFloat() * 0.08f;
+		}
+
 		public void removeWobble(Object owner)
 		{
 			active = false;

@@ -138,6 +138,42 @@ namespace EvreRa
 			bits.Clear();
 		}
 
+		/// <summary>
+		/// Throws count chunks of roughly the given size up and out from pos; the multiplier scales
+		/// their speed. Only the fluff random source is used, so debris never touches the synced
+		/// rolls.
+		/// </summary>
+		public static void BitExplosion( Microsoft.DirectX.Vector3 pos, int count, float size, float multiplier, Microsoft.DirectX.Direct3D.Material material )
+		{
+			for ( int i=0; i<count; i++ )
+			{
+				Bit		bit = new Bit();
+
+				bit.position = pos;
+				bit.material = material;
+
+				// Upward speed of 1 to 2 and sideways speed of up to 1 each way, before the multiplier.
+				bit.velocity.X = ( Rand.FluffFloat() * 2 - 1 ) * multiplier;
+				bit.velocity.Y = ( 1 + Rand.FluffFloat() ) * multiplier;
+				bit.velocity.Z = ( Rand.FluffFloat() * 2 - 1 ) * multiplier;
+
+				// Each axis gets its own scale, between half and one and a half times size, so the
+				// chunks are uneven.
+				bit.scale.X = size * ( 0.5f + Rand.FluffFloat() );
+				bit.scale.Y = size * ( 0.5f + Rand.FluffFloat() );
+				bit.scale.Z = size * ( 0.5f + Rand.FluffFloat() );
+
+				// Spin of up to two turns a second about each axis.
+				bit.rot.X = ( Rand.FluffFloat() * 2 - 1 ) * 4 * (float)Math.PI;
+				bit.rot.Y = ( Rand.FluffFloat() * 2 - 1 ) * 4 * (float)Math.PI;
+				bit.rot.Z = ( Rand.FluffFloat() * 2 - 1 ) * 4 * (float)Math.PI;
+
+				bit.mapHeight = Map.getHeightAt( pos );
+
+				bits.Add( bit );
+			}
+		}
+
 		public static void Render( Microsoft.DirectX.Direct3D.Device device )
 		{
 			if ( bits.Count <= 0 ) return;
@@ -174,7 +210,7 @@ namespace EvreRa
 					Microsoft.DirectX.Vector3		shadowPos = bit.position;
 					// Shadow sits on the recorded ground height plus a small bias to stay above
 					// the terrain surface.
-					shadowPos.Y = bit.mapHeight + RenderUtils.instance.BiasOffsets[3];
+					shadowPos.Y = bit.mapHeight + (float)RenderUtils.instance.BiasOffsets[3];
 
 					device.Transform.World = Microsoft.DirectX.Matrix.Scaling( bit.scale * 2.5f );
 					device.Transform.World *= Microsoft.DirectX.Matrix.Translation( shadowPos );

@@ -80,6 +80,60 @@ namespace EvreRa
 			}
 		}
 
+		public static void Explosion(Info info)
+		{
+			Explosion(info.position,
+				info.amount,
+				info.width,
+				info.speed,
+				info.baseLife,
+				info.randLife,
+				info.size,
+				info.gravity,
+				info.color
+				);
+		}
+
+		/// <summary>
+		/// Spawns up to amount dots within width of pos, flying outward at half to full speed. The
+		/// spread comes from the fluff random source, so effects never touch the synced rolls.
+		/// </summary>
+		public static void Explosion(Vector3 pos, int amount, float width, float speed, float baseLife, float randLife, float size, Vector3 gravity, Color color)
+		{
+			for (int i = 0; i < amount; i++)
+			{
+				if (!CanAddDot())
+				{
+					return;
+				}
+
+				Dot d = new Dot();
+				d.life = baseLife + Rand.FluffFloat() * randLife;
+				// A dot with no life would divide by zero in its first fade.
+				if (d.life <= 0)
+				{
+					continue;
+				}
+
+				Vector3 offset = new Vector3(Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1);
+				d.position = pos + offset * width;
+
+				Vector3 dir = new Vector3(Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1);
+				if (dir.LengthSq() > 0)
+				{
+					dir.Normalize();
+				}
+				d.velocity = dir * (speed * (0.5f + 0.5f * Rand.FluffFloat()));
+
+				d.size = size;
+				d.gravity = gravity;
+				d.originalColor = color;
+				d.colour = color.ToArgb();
+
+				dots.Add(d);
+			}
+		}
+
 		//Takes care of explosion scale
 		private static void templateExplosion(Vector3 pos, Dot.ExplosionTemplate t, float size)
 		{

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using EvreRa;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvreRa.Tests
+{
+	/// <summary>
+	/// The program's own window, driven as a player would: keys and the mouse go in through
+	/// Form1's handlers, and each Frame is one turn of its frame loop.
+	/// </summary>
+	public class TestForm : dx.Form1
+	{
+		public bool QuitAsked;
+
+		public void Key(Keys key)
+		{
+			OnKeyDown(new KeyEventArgs(key));
+			OnKeyUp(new KeyEventArgs(key));
+			Frame();
+		}
+
+		public void Type(string text)
+		{
+			foreach (char c in text)
+			{
+				OnKeyPress(new KeyPressEventArgs(c));
+			}
+			Frame();
+		}
+
+		/// <summary>Moves to a point given as fractions of the window, then clicks there.</summary>
+		public void ClickAt(float fx, float fy, MouseButtons button = MouseButtons.Left)
+		{
+			int x = (int)(fx * ClientSize.Width), y = (int)(fy * ClientSize.Height);
+			OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+			Frame();
+			OnMouseDown(new MouseEventArgs(button, 1, x, y, 0));
+			OnMouseUp(new MouseEventArgs(button, 1, x, y, 0));
+			Frame();
+		}
+
+		/// <summary>Quitting would end the test run: the request is noted and refused.</summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			QuitAsked = true;
+			e.Cancel = true;
+		}
+	}
+
+	public static class Game
+	{
+		static TestForm form;
+
+		/// <summary>The window, started once for the whole run and brought back to the main menu.</summary>
+		public static TestForm Form
+		{
+			get
+			{
+				if (form == null)
+				{
+					string dir = AppDomain.CurrentDomain.BaseDirectory;
+					while (!File.Exists(System.IO.Path.Combine(dir, "Data/Files.xml")))
+					{
+						dir = System.IO.Path.GetDirectoryName(dir.TrimEnd('/'));
+					}
+					Environment.CurrentDirectory = dir;
+					form = new TestForm();
+					form.Show();
+					form.InitGame();
+					Assert.True(RunUntil(() => FrontEnd.instance.Active, 50), "main menu not reached");
+				}
+				return form;
+			}
+		}
+
+		public static bool RunUntil(Func<bool> done, int frames)
+		{
+			for (int i = 0; i < frames && !done(); i++)
+			{
+				Form.Frame();
+				Application.DoEvents();
+			}
+			return done();
+		}
+
+		/// <summary>Where a template's text is on screen, as fractions of the window.</summary>
+		public static Gui.ScreenTemplate.Text Text(string screen, string name)
+		{
+			return Gui.FindScreenTemplate(screen).getText(name);
+		}
+
+		public static Gui.ScreenTemplate.Pane Pane(string screen, string name)
+		{
+			return Gui.FindScreenTemplate(screen).getPane(name);
+		}
+
+		public static string Log()
+		{
+			using (FileStream f = new FileStream("Data/DebugLog.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (StreamReader r = new StreamReader(f))
+				return r.ReadToEnd();
+		}
+	}
+}

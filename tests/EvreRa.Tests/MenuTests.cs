@@ -1,0 +1,55 @@
+using System.Windows.Forms;
+using EvreRa;
+using Xunit;
+
+namespace EvreRa.Tests
+{
+	public class MenuTests
+	{
+		[Fact]
+		public void StartLoadsEveryFileAndShowsTheMenu()
+		{
+			TestForm form = Game.Form;
+			Assert.True(FrontEnd.instance.Active);
+			string log = Game.Log();
+			Assert.NotEmpty(Loading.FileList);
+			foreach (Loading.File f in Loading.FileList)
+			{
+				Assert.Contains("loading file " + f.name, log);
+			}
+			Assert.Contains("loading complete", log);
+			Assert.DoesNotContain("ERROR", log);
+		}
+
+		[Fact]
+		public void EntriesLeadToTheirScreensByKeyAndMouse()
+		{
+			TestForm form = Game.Form;
+			Gui.ScreenTemplate.Text menu = Game.Text("FrontEndUI", "menu");
+
+			form.Key(Keys.Down);
+			form.Key(Keys.Down);
+			form.Key(Keys.Down);
+			form.Key(Keys.Enter);
+			Assert.True(Credits.instance.Active);
+			Assert.False(FrontEnd.instance.Active);
+			form.Key(Keys.Escape);
+			Assert.True(FrontEnd.instance.Active);
+
+			// Hovering the first row picks it, and a click there starts single-player setup.
+			form.ClickAt(menu.position.X + 0.01f, menu.position.Y + menu.size.Y * 0.5f);
+			Assert.True(GameSetup.instance.Active);
+			Assert.Equal(Scenario.EGameType.eSinglePlayer, Scenario.instance.GameType);
+			form.Key(Keys.Escape);
+			Game.RunUntil(() => FrontEnd.instance.Active, 200);
+			Assert.True(FrontEnd.instance.Active);
+
+			// Up from the first entry wraps round to Quit, which asks the window to close.
+			form.Key(Keys.Up);
+			form.Key(Keys.Enter);
+			Assert.True(form.QuitAsked);
+			FrontEnd.instance.Init();
+			FrontEnd.instance.Active = true;
+		}
+	}
+}
