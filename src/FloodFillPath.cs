@@ -29,6 +29,22 @@ namespace EvreRa{
 		public ArrayList path;
 		public ArrayList costs;
 		private ArrayList directions;
+
+		/// <summary>
+		/// The six neighbours clockwise from +Z, so direction i+3 is the reverse of i. Odd columns
+		/// sit half a cell further along Z (see Map.convertToHexagons), so their diagonal
+		/// neighbours are one row up from those of even columns. angles holds each direction's
+		/// heading in the X,Z plane.
+		/// </summary>
+		public FloodFillPath()
+		{
+			normDirs=new Vector2[]{new Vector2(0,1),new Vector2(1,0),new Vector2(1,-1),new Vector2(0,-1),new Vector2(-1,-1),new Vector2(-1,0)};
+			offDirs=new Vector2[]{new Vector2(0,1),new Vector2(1,1),new Vector2(1,0),new Vector2(0,-1),new Vector2(-1,0),new Vector2(-1,1)};
+			float x=0.75f/(float)Math.Sqrt(0.75f*0.75f+0.25f);
+			float z=0.5f/(float)Math.Sqrt(0.75f*0.75f+0.25f);
+			fastest=int.MaxValue;
+			angles=new Vector2[]{new Vector2(0,1),new Vector2(x,z),new Vector2(x,-z),new Vector2(0,-1),new Vector2(-x,-z),new Vector2(-x,z)};
+		}
 		public Vector3 getDestination()
 		{
 			// An empty path yields Vector3.Empty.

@@ -40,7 +40,7 @@ namespace EvreRa
 			public string		name;
 			public Vector3		offset;
 			public Vector3		scale;
-			public int			linked;
+			public int			linked = -1;
 
 		}
 

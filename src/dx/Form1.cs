@@ -72,12 +72,13 @@ namespace dx
 		}
 
 		/// <summary>
-		/// Active scenes are processed, then drawn, with the frame's time in seconds. App scales
+		/// Active scenes are processed, then drawn, with the frame's time in seconds, times the
+		/// debug FPS multiplier. App scales
 		/// the time it is given, so each scene gets it afresh.
 		/// </summary>
 		public void Frame()
 		{
-			float time = timer.Mult();
+			float time = timer.Mult() * Debug.instance.FPSMultiplier;
 			timer.Reset();
 			foreach (Scene scene in Scene.scenes)
 			{
@@ -156,24 +157,45 @@ namespace dx
 			Lobby.instance.KeyPress(e.KeyChar);
 		}
 
+		/// <summary>
+		/// The mouse reaches the game only once loading is over: the screens it touches bind
+		/// their layouts when first used.
+		/// </summary>
+		private bool Loaded
+		{
+			get { return Scene.loader != null && !Scene.loader.Active; }
+		}
+
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			Scene.TheApp.MouseDown(e);
+			if (Loaded)
+			{
+				Scene.TheApp.MouseDown(e);
+			}
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
-			Scene.TheApp.MouseUp(e);
+			if (Loaded)
+			{
+				Scene.TheApp.MouseUp(e);
+			}
 		}
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			Scene.TheApp.MouseMove(e);
+			if (Loaded)
+			{
+				Scene.TheApp.MouseMove(e);
+			}
 		}
 
 		protected override void OnMouseWheel(MouseEventArgs e)
 		{
-			Scene.TheApp.MouseWheel(e);
+			if (Loaded)
+			{
+				Scene.TheApp.MouseWheel(e);
+			}
 		}
 
 		/// <summary>

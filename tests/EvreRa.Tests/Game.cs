@@ -87,6 +87,39 @@ namespace EvreRa.Tests
 			return done();
 		}
 
+		public static Phase.EPhase Phase
+		{
+			get { return (Phase.EPhase)typeof(App).GetField("currentPhase", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Scene.TheApp); }
+		}
+
+		/// <summary>From the main menu: the entry at row, then each carousel step (+1 right, 0 stay) selects a mech, then Continue.</summary>
+		public static void StartGame(int row, params int[] picks)
+		{
+			Gui.ScreenTemplate.Text menu = Text("FrontEndUI", "menu");
+			Form.ClickAt(menu.position.X + 0.01f, menu.position.Y + menu.size.Y * (row + 0.5f));
+			Assert.True(GameSetup.instance.Active);
+			foreach (int step in picks)
+			{
+				if (step > 0)
+				{
+					Form.Key(Keys.Right);
+					RunUntil(() => false, 30);
+				}
+				Form.Key(Keys.Enter);
+			}
+			Gui.ScreenTemplate.Pane next = Pane("GameSetupUI", "continue");
+			Form.ClickAt(next.position.X + next.size.X / 2, next.position.Y + next.size.Y / 2);
+		}
+
+		/// <summary>Escape in a battle, then a click on the prompt's Yes (row 0) or No (row 1).</summary>
+		public static void Quit(int row)
+		{
+			Form.Key(Keys.Escape);
+			Assert.True(QuitGame.instance.Active);
+			Gui.ScreenTemplate.Text title = Text("QuitUI", "quittext"), menu = Text("QuitUI", "menu");
+			Form.ClickAt(menu.position.X, title.position.Y + title.size.Y + menu.size.Y * (row + 0.5f));
+		}
+
 		/// <summary>Where a template's text is on screen, as fractions of the window.</summary>
 		public static Gui.ScreenTemplate.Text Text(string screen, string name)
 		{
