@@ -492,6 +492,7 @@ namespace EvreRa {
 		private void ProcessStage() {
 			if (stage == EStage.eStartGame) {
 				contactSite(EContactType.eDeleteGames, "");
+				Rand.Reset();
 				Chat.instance.Init();
 				Scene.SetActiveScene(Lobby.instance, GameSetup.instance);
 				SetStage(EStage.eInGame);
@@ -556,9 +557,7 @@ namespace EvreRa {
 			case Network.Packet.EMessage.eFall:
 			case Network.Packet.EMessage.eFallDamage:
 			case Network.Packet.EMessage.eDamage:
-				if (!own) {
-					logPacket(packet);
-				}
+				logPacket(packet);
 				break;
 			case Network.Packet.EMessage.eQuit:
 				if (!own) {
@@ -571,7 +570,8 @@ namespace EvreRa {
 			}
 		}
 		/// <summary>
-		/// An event the other side played: logged for the replay, then played here.
+		/// An event the host played (its own come back to it too): logged for the replay, then
+		/// played here.
 		/// </summary>
 		private void logPacket(Network.Packet packet) {
 			switch (packet.message) {
@@ -760,7 +760,7 @@ namespace EvreRa {
 					Lobby.instance.AvailableGames.Clear();
 					string[] games = result.Split('\n');
 					for (int i = 0; i < games.Length - 4; i += 5) {
-						Lobby.AvailableGame ag = new Lobby.AvailableGame(i);
+						Lobby.AvailableGame ag = new Lobby.AvailableGame(i / 5);
 						ag.name = games[i + 0];
 						ag.ip = games[i + 1];
 						ag.version = games[i + 2];

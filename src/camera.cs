@@ -167,6 +167,16 @@ namespace EvreRa
 		private Microsoft.DirectX.Vector3		heatOffset;
 		private Microsoft.DirectX.Vector3		commandOffset;
 
+		/// <summary>
+		/// The command view sits above and behind the unit (offsets are measured from behind it);
+		/// the heat view looks at it from one side and in front.
+		/// </summary>
+		public Camera()
+		{
+			commandOffset = new Microsoft.DirectX.Vector3( 0, 1.2f, 2.2f );
+			heatOffset = new Microsoft.DirectX.Vector3( 1.2f, 0.3f, -1.2f );
+		}
+
 		public Microsoft.DirectX.Vector3 Position
 		{
 			get { return position; }

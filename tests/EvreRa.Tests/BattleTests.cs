@@ -45,8 +45,7 @@ namespace EvreRa.Tests
 			}
 			finally
 			{
-				dx.Form1.Soak = false;
-				Debug.instance.FPSMultiplier = 1;
+				Game.BackToMenu();
 			}
 		}
 	}

@@ -43,6 +43,13 @@ namespace EvreRa.Tests
 			Frame();
 		}
 
+		public void MoveTo(float fx, float fy)
+		{
+			OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, (int)(fx * ClientSize.Width), (int)(fy * ClientSize.Height), 0));
+			Frame();
+			Frame();
+		}
+
 		/// <summary>Quitting would end the test run: the request is noted and refused.</summary>
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
@@ -111,6 +118,21 @@ namespace EvreRa.Tests
 			Form.ClickAt(next.position.X + next.size.X / 2, next.position.Y + next.size.Y / 2);
 		}
 
+		/// <summary>A point of the world as fractions of the window, through the game's camera.</summary>
+		public static Microsoft.DirectX.Vector2 Screen(Microsoft.DirectX.Vector3 world)
+		{
+			Microsoft.DirectX.Vector3 v = Microsoft.DirectX.Vector3.TransformCoordinate(world, Camera.MainCamera.CurrentView * Camera.MainCamera.CurrentProjection);
+			return new Microsoft.DirectX.Vector2((v.X + 1) / 2, (1 - v.Y) / 2);
+		}
+
+		/// <summary>Points the mouse at a world point and lets a frame pick what is under it.</summary>
+		public static Microsoft.DirectX.Vector2 Hover(Microsoft.DirectX.Vector3 world)
+		{
+			Microsoft.DirectX.Vector2 p = Screen(world);
+			Form.MoveTo(p.X, p.Y);
+			return p;
+		}
+
 		/// <summary>Escape in a battle, then a click on the prompt's Yes (row 0) or No (row 1).</summary>
 		public static void Quit(int row)
 		{
@@ -118,6 +140,23 @@ namespace EvreRa.Tests
 			Assert.True(QuitGame.instance.Active);
 			Gui.ScreenTemplate.Text title = Text("QuitUI", "quittext"), menu = Text("QuitUI", "menu");
 			Form.ClickAt(menu.position.X, title.position.Y + title.size.Y + menu.size.Y * (row + 0.5f));
+		}
+
+		/// <summary>Leaves a battle, whatever state it is in, for the main menu.</summary>
+		public static void BackToMenu()
+		{
+			Debug.instance.FPSMultiplier = 1;
+			dx.Form1.Soak = false;
+			if (QuitGame.instance.Active)
+				Form.Key(Keys.Escape);
+			if (Scene.TheApp.Active)
+				Quit(0);
+			if (GameSetup.instance.Active)
+			{
+				Form.Key(Keys.Escape);
+				RunUntil(() => FrontEnd.instance.Active, 200);
+			}
+			Assert.True(FrontEnd.instance.Active);
 		}
 
 		/// <summary>Where a template's text is on screen, as fractions of the window.</summary>

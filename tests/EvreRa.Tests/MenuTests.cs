@@ -27,6 +27,7 @@ namespace EvreRa.Tests
 			TestForm form = Game.Form;
 			Gui.ScreenTemplate.Text menu = Game.Text("FrontEndUI", "menu");
 
+			form.MoveTo(menu.position.X, menu.position.Y + menu.size.Y * 0.5f);
 			form.Key(Keys.Down);
 			form.Key(Keys.Down);
 			form.Key(Keys.Down);
