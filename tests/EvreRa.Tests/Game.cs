@@ -69,12 +69,15 @@ namespace EvreRa.Tests
 			{
 				if (form == null)
 				{
-					string dir = AppDomain.CurrentDomain.BaseDirectory;
+					string dir = System.IO.Path.GetDirectoryName(typeof(Game).Assembly.Location);
 					while (!File.Exists(System.IO.Path.Combine(dir, "Data/Files.xml")))
 					{
 						dir = System.IO.Path.GetDirectoryName(dir.TrimEnd('/'));
 					}
 					Environment.CurrentDirectory = dir;
+					// The game saves its settings here; the shipped file is put back at the end.
+					byte[] options = File.ReadAllBytes("Data/Options/LocalOptions.xml");
+					AppDomain.CurrentDomain.ProcessExit += delegate { File.WriteAllBytes(System.IO.Path.Combine(dir, "Data/Options/LocalOptions.xml"), options); };
 					form = new TestForm();
 					form.Show();
 					form.InitGame();
@@ -105,6 +108,7 @@ namespace EvreRa.Tests
 			Gui.ScreenTemplate.Text menu = Text("FrontEndUI", "menu");
 			Form.ClickAt(menu.position.X + 0.01f, menu.position.Y + menu.size.Y * (row + 0.5f));
 			Assert.True(GameSetup.instance.Active);
+			ClickPane("GameSetupUI", "400tonsbutton");
 			foreach (int step in picks)
 			{
 				if (step > 0)
@@ -168,6 +172,13 @@ namespace EvreRa.Tests
 		public static Gui.ScreenTemplate.Pane Pane(string screen, string name)
 		{
 			return Gui.FindScreenTemplate(screen).getPane(name);
+		}
+
+		/// <summary>Clicks the middle of a screen's pane, moved right by dx.</summary>
+		public static void ClickPane(string screen, string name, float dx = 0)
+		{
+			Gui.ScreenTemplate.Pane p = Pane(screen, name);
+			Form.ClickAt(p.position.X + dx + p.size.X / 2, p.position.Y + p.size.Y / 2);
 		}
 
 		public static string Log()
