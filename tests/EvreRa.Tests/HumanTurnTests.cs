@@ -15,6 +15,20 @@ namespace EvreRa.Tests
 			return null;
 		}
 
+		/// <summary>Where every mech stands and how much armour and structure it has.</summary>
+		static string Field()
+		{
+			string s = "";
+			foreach (Mech m in Mech.Mechs)
+			{
+				s += m.ID + " " + m.Position.X.ToString("0.00") + "," + m.Position.Z.ToString("0.00") + " " + m.Dead;
+				foreach (Location l in m.Locations)
+					s += " " + l.Armour + "/" + l.Structure;
+				s += "\n";
+			}
+			return s;
+		}
+
 		static bool HumanPhase(Phase.EPhase a, Phase.EPhase b)
 		{
 			Object mech = Objects.instance.GetSelectedMech();
@@ -82,6 +96,17 @@ namespace EvreRa.Tests
 				foreach (Log.Item item in Log.instance.Items)
 					fired |= item is Log.Fire && item.obj == id;
 				Assert.True(fired);
+
+				// A replay of the whole field plays the turn again to the same result.
+				string before = Field();
+				form.Key(Keys.G);
+				Assert.Equal(Phase.EPhase.eWaitForComplete, Game.Phase);
+				Assert.True(Game.RunUntil(() => Game.Phase == Phase.EPhase.eReplay, 5000), "replay did not end, " + Game.Phase);
+				Assert.Equal(before, Field());
+
+				// Space goes on through the heat phases to the next turn.
+				form.Key(Keys.Space);
+				Assert.True(Game.RunUntil(() => HumanPhase(Phase.EPhase.ePlayer1ChooseDestination, Phase.EPhase.ePlayer2ChooseDestination) || Game.Phase == Phase.EPhase.eScenarioComplete, 5000), "no next turn, " + Game.Phase);
 			}
 			finally
 			{
