@@ -43,6 +43,20 @@ namespace EvreRa.Tests
 			Frame();
 		}
 
+		public void RightDrag(float fx, float fy, float tx, float ty)
+		{
+			MoveTo(fx, fy);
+			OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, (int)(fx * ClientSize.Width), (int)(fy * ClientSize.Height), 0));
+			MoveTo(tx, ty);
+			OnMouseUp(new MouseEventArgs(MouseButtons.Right, 1, (int)(tx * ClientSize.Width), (int)(ty * ClientSize.Height), 0));
+		}
+
+		public void Wheel(int delta)
+		{
+			OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 10, 10, delta));
+			Frame();
+		}
+
 		public void MoveTo(float fx, float fy)
 		{
 			OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, (int)(fx * ClientSize.Width), (int)(fy * ClientSize.Height), 0));

@@ -1,0 +1,72 @@
+using System.Windows.Forms;
+using EvreRa;
+using Xunit;
+
+namespace EvreRa.Tests
+{
+	public class ControlTests
+	{
+		[Fact]
+		public void HotSeatGivesBothSeatsToPeopleAndPlaysATurn()
+		{
+			TestForm form = Game.Form;
+			Debug.instance.FPSMultiplier = 10;
+			try
+			{
+				Game.StartGame(1, 0);
+				Assert.True(GameSetup.instance.Active);
+				form.Key(Keys.Enter);
+				Game.ClickPane("GameSetupUI", "continue");
+				Assert.True(Scene.TheApp.Active);
+				Assert.Equal(2, Player.Players.Count);
+				foreach (Player p in Player.Players)
+					Assert.IsType<HumanPlayer>(p);
+
+				// Each person skips their moves and attacks with Space, and the turn plays out.
+				Assert.True(Game.RunUntil(() =>
+				{
+					form.Key(Keys.Space);
+					return Game.Phase >= Phase.EPhase.eReplay;
+				}, 400), "no replay, " + Game.Phase);
+			}
+			finally
+			{
+				Game.BackToMenu();
+			}
+		}
+
+		[Fact]
+		public void QuitPromptNoResumesAndCameraFollowsTheMouse()
+		{
+			TestForm form = Game.Form;
+			try
+			{
+				Game.StartGame(0, 0);
+				Game.RunUntil(() => false, 30);
+
+				// Escape, then No, goes back to the battle.
+				Game.Quit(1);
+				Assert.False(QuitGame.instance.Active);
+				Assert.True(Scene.TheApp.Active);
+
+				// Right-drag turns the view, the wheel zooms out, the middle button resets the zoom.
+				Microsoft.DirectX.Matrix view = Camera.MainCamera.CurrentView;
+				form.RightDrag(0.5f, 0.5f, 0.7f, 0.45f);
+				Assert.NotEqual(view, Camera.MainCamera.CurrentView);
+				form.Wheel(-120);
+				Assert.Equal(0.2f, Camera.MainCamera.Zoom, 3);
+				form.ClickAt(0.5f, 0.5f, MouseButtons.Middle);
+				Assert.Equal(0f, Camera.MainCamera.Zoom);
+
+				// Home reloads the target screen's layout.
+				form.Key(Keys.Home);
+				Assert.NotNull(Gui.FindScreenTemplate("TargetUI"));
+				Assert.DoesNotContain("ERROR", Game.Log());
+			}
+			finally
+			{
+				Game.BackToMenu();
+			}
+		}
+	}
+}
