@@ -461,6 +461,7 @@ namespace EvreRa {
 			for (int i = 0; i < receivedCrcs.Length; i++) {
 				receivedCrcs[i] = 0;
 			}
+			Network.instance.NewPackets.Clear();
 			SetStage(EStage.eWaitingForConnection);
 		}
 		public void QuitGame() {
