@@ -48,15 +48,8 @@ namespace EvreRa
 		{
 			if (selectedMechs.Count == 0)
 				return;
-			Gui.ScreenTemplate screen = Gui.FindScreenTemplate("GameSetupUI");
-			if (screen == null)
-				return;
-			Gui.ScreenTemplate.Pane slot = screen.getPane("selectedback");
-			if (slot == null)
-				return;
+			Gui.ScreenTemplate.Pane slot = Gui.FindScreenTemplate("GameSetupUI").getPane("selectedback");
 			float slotWidth = selectedMechPaneWidth;
-			if (slotWidth == 0)
-				slotWidth = slot.size.X;
 			Viewport lastViewport = device.Viewport;
 			Matrix lastView = device.Transform.View;
 			Matrix lastProjection = device.Transform.Projection;
@@ -73,8 +66,6 @@ namespace EvreRa
 				viewport.Y = lastViewport.Y+(int)(slot.position.Y*lastViewport.Height);
 				viewport.Width = (int)(slotWidth*lastViewport.Width);
 				viewport.Height = (int)(slot.size.Y*lastViewport.Height);
-				if (viewport.Width <= 0 || viewport.Height <= 0)
-					continue;
 				device.Viewport = viewport;
 				device.Transform.Projection = Matrix.PerspectiveFovLH((float)Math.PI/4, (float)viewport.Width/(float)viewport.Height, 0.05f, 50.0f);
 				// The carousel may have drawn depth where the slot lies.
