@@ -526,6 +526,7 @@ namespace EvreRa {
 			case Network.Packet.EMessage.eConnected:
 				if (stage == EStage.eWaitingForOtherPlayer || stage == EStage.eWaitingForConnection) {
 					SetStage(EStage.eStartGame);
+					ProcessStage(); // setup starts before the host's settings behind it are read
 				}
 				break;
 			case Network.Packet.EMessage.eRandomSeed:
@@ -553,13 +554,13 @@ namespace EvreRa {
 			case Network.Packet.EMessage.eBack:
 				Phase.decodeNetworkPacket(packet);
 				break;
-			case Network.Packet.EMessage.eFire:
-			case Network.Packet.EMessage.eDamagePilot:
-			case Network.Packet.EMessage.eFall:
-			case Network.Packet.EMessage.eFallDamage:
-			case Network.Packet.EMessage.eDamage:
-				logPacket(packet);
-				break;
+			// The host's events, its own too, are played as they come; each side's log already
+			// holds them for the replay.
+			case Network.Packet.EMessage.eFire: new Log.Fire().ConvertFromNetworkPacket(packet); break;
+			case Network.Packet.EMessage.eDamagePilot: new Log.DamagePilot().ConvertFromNetworkPacket(packet); break;
+			case Network.Packet.EMessage.eFall: new Log.Fall().ConvertFromNetworkPacket(packet); break;
+			case Network.Packet.EMessage.eFallDamage: new Log.FallDamage().ConvertFromNetworkPacket(packet); break;
+			case Network.Packet.EMessage.eDamage: new Log.Damage().ConvertFromNetworkPacket(packet); break;
 			case Network.Packet.EMessage.eQuit:
 				if (!own) {
 					otherPlayerQuit = true;
@@ -568,44 +569,6 @@ namespace EvreRa {
 			case Network.Packet.EMessage.eSessionTerminated:
 				otherPlayerQuit = true;
 				break;
-			}
-		}
-		/// <summary>
-		/// An event the host played (its own come back to it too): logged for the replay, then
-		/// played here.
-		/// </summary>
-		private void logPacket(Network.Packet packet) {
-			switch (packet.message) {
-			case Network.Packet.EMessage.eFire: {
-				Log.Fire item = new Log.Fire();
-				Log.instance.AddItem(item);
-				item.ConvertFromNetworkPacket(packet);
-			}
-			break;
-			case Network.Packet.EMessage.eDamagePilot: {
-				Log.DamagePilot item = new Log.DamagePilot();
-				Log.instance.AddItem(item);
-				item.ConvertFromNetworkPacket(packet);
-			}
-			break;
-			case Network.Packet.EMessage.eFall: {
-				Log.Fall item = new Log.Fall();
-				Log.instance.AddItem(item);
-				item.ConvertFromNetworkPacket(packet);
-			}
-			break;
-			case Network.Packet.EMessage.eFallDamage: {
-				Log.FallDamage item = new Log.FallDamage();
-				Log.instance.AddItem(item);
-				item.ConvertFromNetworkPacket(packet);
-			}
-			break;
-			case Network.Packet.EMessage.eDamage: {
-				Log.Damage item = new Log.Damage();
-				Log.instance.AddItem(item);
-				item.ConvertFromNetworkPacket(packet);
-			}
-			break;
 			}
 		}
 		public void resetSync(int stage) {
