@@ -181,11 +181,13 @@ namespace EvreRa.Tests
 		/// <summary>Where a template's text is on screen, as fractions of the window.</summary>
 		public static Gui.ScreenTemplate.Text Text(string screen, string name)
 		{
+			Assert.True(Form.Visible);
 			return Gui.FindScreenTemplate(screen).getText(name);
 		}
 
 		public static Gui.ScreenTemplate.Pane Pane(string screen, string name)
 		{
+			Assert.True(Form.Visible);
 			return Gui.FindScreenTemplate(screen).getPane(name);
 		}
 

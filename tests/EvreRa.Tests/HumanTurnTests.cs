@@ -87,7 +87,7 @@ namespace EvreRa.Tests
 						enemy = o;
 				Vector2 e = Game.Hover(enemy.GetTargetPosition());
 				form.ClickAt(e.X, e.Y);
-				Assert.True(enemy == mech.AI.Target, "target " + TargetGui.instance.Target + " enemy at " + enemy.Position + " screen " + e.X + "," + e.Y + " cam " + Camera.MainCamera.Position);
+				Assert.True(enemy == mech.AI.Target, "enemy at " + enemy.Position + " screen " + e.X + "," + e.Y + " cam " + Camera.MainCamera.Position);
 
 				int id = mech.ID;
 				Assert.True(Game.RunUntil(() => Objects.instance.GetObject(id).Position.X != start.X || Objects.instance.GetObject(id).Position.Z != start.Z, 3000), "no move, " + Game.Phase);
