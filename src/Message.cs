@@ -105,7 +105,7 @@ namespace EvreRa
 			}
 			else if (key == System.Windows.Forms.Keys.Enter || key ==  System.Windows.Forms.Keys.Space)
 			{
-				MenuKeydown(menu.CurrentString);
+				MenuKeydown(menu.Name(menu.Index));
 				return true;
 			}
 			return false;
