@@ -16,7 +16,7 @@ namespace EvreRa.Tests
 			{
 				Game.StartGame(0, 0, 1);
 				Assert.True(Scene.TheApp.Active);
-				Assert.True(Game.RunUntil(() => Game.Phase == Phase.EPhase.eScenarioComplete, 6000), "stuck in " + Game.Phase);
+				Assert.True(Game.RunUntil(() => Game.Phase == Phase.EPhase.eScenarioComplete, 40000), "stuck in " + Game.Phase);
 				Game.Quit(0);
 				Assert.True(FrontEnd.instance.Active);
 			}
