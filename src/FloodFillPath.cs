@@ -40,8 +40,10 @@ namespace EvreRa{
 		{
 			normDirs=new Vector2[]{new Vector2(0,1),new Vector2(1,0),new Vector2(1,-1),new Vector2(0,-1),new Vector2(-1,-1),new Vector2(-1,0)};
 			offDirs=new Vector2[]{new Vector2(0,1),new Vector2(1,1),new Vector2(1,0),new Vector2(0,-1),new Vector2(-1,0),new Vector2(-1,1)};
-			float x=0.75f/(float)Math.Sqrt(0.75f*0.75f+0.25f);
-			float z=0.5f/(float)Math.Sqrt(0.75f*0.75f+0.25f);
+			// A diagonal step goes 0.75 across and 0.5 along.
+			float length=(float)Math.Sqrt(0.75f*0.75f+0.5f*0.5f);
+			float x=0.75f/length;
+			float z=0.5f/length;
 			fastest=int.MaxValue;
 			angles=new Vector2[]{new Vector2(0,1),new Vector2(x,z),new Vector2(x,-z),new Vector2(0,-1),new Vector2(-x,-z),new Vector2(-x,z)};
 		}

@@ -119,10 +119,7 @@ namespace EvreRa
 				d.position = pos + offset * width;
 
 				Vector3 dir = new Vector3(Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1, Rand.FluffFloat() * 2 - 1);
-				if (dir.LengthSq() > 0)
-				{
-					dir.Normalize();
-				}
+				dir.Normalize();
 				d.velocity = dir * (speed * (0.5f + 0.5f * Rand.FluffFloat()));
 
 				d.size = size;

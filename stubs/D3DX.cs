@@ -13,8 +13,7 @@ namespace Microsoft.DirectX.Direct3D
 {
 	public struct IntersectInformation
 	{
-		public int FaceIndex;
-		public float U, V, Dist;
+		public float Dist;
 	}
 
 	public struct MeshData
@@ -77,7 +76,6 @@ namespace Microsoft.DirectX.Direct3D
 		}
 
 		public int NumberVertices { get { return vertices.Length; } }
-		public int NumberFaces { get { return indices.Length / 3; } }
 		public VertexFormats VertexFormat { get { return CustomVertex.PositionNormalTextured.Format; } }
 		public VertexBuffer VertexBuffer { get { return new VertexBuffer(vertices, VertexFormat); } }
 
@@ -109,7 +107,7 @@ namespace Microsoft.DirectX.Direct3D
 				if (t >= 0 && (!found || t < hit.Dist))
 				{
 					found = true;
-					hit.FaceIndex = f; hit.U = u; hit.V = v; hit.Dist = t;
+					hit.Dist = t;
 				}
 			}
 			return found;

@@ -26,25 +26,21 @@ namespace Microsoft.DirectX.Direct3D
 
 	public struct Material
 	{
-		public Color Ambient, Diffuse, Specular, Emissive;
-		public float SpecularSharpness;
+		public Color Ambient, Diffuse;
 	}
 
 	public struct ExtendedMaterial
 	{
 		public Material Material3D;
-		public string TextureFilename;
 	}
 
 	public struct Viewport
 	{
 		public int X, Y, Width, Height;
-		public float MinZ, MaxZ;
 	}
 
 	public struct DisplayMode
 	{
-		public int Width, Height;
 		public Format Format;
 	}
 
@@ -68,7 +64,7 @@ namespace Microsoft.DirectX.Direct3D
 		public Cull CullMode = Cull.CounterClockwise;
 		public Blend SourceBlend = Blend.One, DestinationBlend = Blend.Zero, AlphaSourceBlend = Blend.One, AlphaDestinationBlend = Blend.Zero;
 		public float PointSizeMin, PointScaleA, PointScaleB, PointScaleC, FogStart, FogEnd;
-		public FogMode FogVertexMode, FogTableMode;
+		public FogMode FogVertexMode;
 		public Color FogColor, Ambient;
 	}
 
@@ -80,12 +76,10 @@ namespace Microsoft.DirectX.Direct3D
 	public class Light
 	{
 		public LightType Type = LightType.Directional;
-		public Color Diffuse, Ambient, Specular;
+		public Color Diffuse, Ambient;
 		public Vector3 Position, Direction;
 		public float Range, Falloff, Attenuation0, Attenuation1, Attenuation2, InnerConeAngle, OuterConeAngle;
 		public bool Enabled;
-
-		public float Attenuation { get { return Attenuation0; } set { Attenuation0 = value; } }
 
 		public void Commit() { }
 	}
@@ -112,9 +106,7 @@ namespace Microsoft.DirectX.Direct3D
 
 	public class BaseTexture : IDisposable
 	{
-		public bool Disposed;
-
-		public void Dispose() { Disposed = true; }
+		public void Dispose() { }
 	}
 
 	public class Texture : BaseTexture
@@ -240,7 +232,6 @@ namespace Microsoft.DirectX.Direct3D
 			this.window = window;
 			Viewport.Width = Math.Max(1, window.ClientSize.Width);
 			Viewport.Height = Math.Max(1, window.ClientSize.Height);
-			Viewport.MaxZ = 1;
 			backBuffer = new Bitmap(Viewport.Width, Viewport.Height);
 			renderTarget = windowTarget;
 		}
@@ -251,7 +242,7 @@ namespace Microsoft.DirectX.Direct3D
 		public Caps DeviceCaps { get { return caps; } }
 		public DisplayMode DisplayMode
 		{
-			get { DisplayMode m = new DisplayMode(); m.Width = Viewport.Width; m.Height = Viewport.Height; m.Format = Format.X8R8G8B8; return m; }
+			get { DisplayMode m = new DisplayMode(); m.Format = Format.X8R8G8B8; return m; }
 		}
 
 		public void Clear(ClearFlags flags, Color colour, float z, int stencil)
@@ -262,8 +253,6 @@ namespace Microsoft.DirectX.Direct3D
 					g.Clear(colour);
 			}
 		}
-
-		public void Clear(ClearFlags flags, int colour, float z, int stencil) { Clear(flags, Color.FromArgb(colour), z, stencil); }
 
 		public void BeginScene() { }
 		public void EndScene() { }

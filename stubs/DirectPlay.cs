@@ -56,7 +56,6 @@ namespace Microsoft.DirectX.DirectPlay {
 
 	public struct ServiceProviderInformation {
 		public Guid Guid;
-		public string Name;
 	};
 
 	public class NetworkPacket {
@@ -144,7 +143,6 @@ namespace Microsoft.DirectX.DirectPlay {
 		public ServiceProviderInformation[] GetServiceProviders(bool enumAll) {
 			ServiceProviderInformation tcp = new ServiceProviderInformation();
 			tcp.Guid = Address.ServiceProviderTcpIp;
-			tcp.Name = "DirectPlay8 TCP/IP Service Provider";
 			return new ServiceProviderInformation[] {tcp};
 		}
 		public void Host(ApplicationDescription appDesc, Address deviceAddress) {

@@ -38,8 +38,6 @@ namespace Microsoft.DirectX
 
 		public void Subtract(Vector3 v) { X -= v.X; Y -= v.Y; Z -= v.Z; }
 
-		public void Scale(float s) { X *= s; Y *= s; Z *= s; }
-
 		public void TransformCoordinate(Matrix m) { this = TransformCoordinate(this, m); }
 
 		public static Vector3 Normalize(Vector3 v)
