@@ -164,11 +164,12 @@ namespace EvreRa
 		public void MouseDown(System.Windows.Forms.MouseEventArgs e)
         {
 			FrontEnd.instance.MouseDown(e.X, e.Y);
+			bool quitPrompt = QuitGame.instance.Active;
 			QuitGame.instance.MouseDown(e.X, e.Y);
 			GameSetup.instance.MouseDown(e.X, e.Y);
 			Online.instance.MouseDown(e.X, e.Y);
 
-			if(Active)
+			if(Active && !quitPrompt)
 			{
 				if(MechGui.instance.MouseDown(e.X,e.Y))
 				{

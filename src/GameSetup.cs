@@ -91,7 +91,7 @@ namespace EvreRa
 			public override void Toggle()
 			{
 				base.Toggle ();
-				instance.RandomPilots(active);
+				instance.RandomPilots(!instance.randomPilots);
 			}
 		}
 		private class WorldType : Gui.GuiCallback

@@ -458,6 +458,7 @@ namespace EvreRa {
 			gameType = EType.eJoin;
 			resetSync(0);
 			resetSync(1);
+			crc = 0;
 			for (int i = 0; i < receivedCrcs.Length; i++) {
 				receivedCrcs[i] = 0;
 			}

@@ -503,7 +503,7 @@ namespace EvreRa
 			// Soak mode replaces the second seat with a computer player.
 			if (dx.Form1.Soak)
 			{
-				player2 = new ComputerPlayer(Player1, playerType2);
+				player2 = new ComputerPlayer(Player1, playerType1);
 			}
 			Player.Players.Add(player1);
 			Player.Players.Add(player2);

@@ -10,11 +10,12 @@ namespace EvreRa
 	{
 		/// <summary>
 		/// Draws up to six mechs from the packs in use while their weight fits the scenario's
-		/// tonnage, then places them like a chosen team. The draws use the synced rolls, so both
-		/// sides of an online game build the same team.
+		/// tonnage, then places them like a chosen team, under a player type of its side. The draws
+		/// use the synced rolls, so both sides of an online game build the same team.
 		/// </summary>
 		private void createRandomTeam(bool home)
 		{
+			randomisePlayerTypeIndex(home);
 			ArrayList available = GameSetup.instance.getValidMechTemplates();
 			ArrayList team = new ArrayList(6);
 			float tons = 0;

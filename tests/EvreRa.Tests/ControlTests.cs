@@ -41,13 +41,19 @@ namespace EvreRa.Tests
 			TestForm form = Game.Form;
 			try
 			{
+				Debug.instance.FPSMultiplier = 10;
 				Game.StartGame(0, 0);
-				Game.RunUntil(() => false, 30);
+				Assert.True(Game.RunUntil(() => HumanTurnTests.HumanPhase(Phase.EPhase.ePlayer1ChooseDestination, Phase.EPhase.ePlayer2ChooseDestination), 3000), "no move for the human, " + Game.Phase);
+				Phase.EPhase choosing = Game.Phase;
+				HumanTurnTests.HoverReachableHex(Objects.instance.GetSelectedMech().Position);
 
-				// Escape, then No, goes back to the battle.
+				// Escape, then No, goes back to the battle, and the click on No gives no order.
 				Game.Quit(1);
 				Assert.False(QuitGame.instance.Active);
 				Assert.True(Scene.TheApp.Active);
+				Game.RunUntil(() => false, 30);
+				Assert.Equal(choosing, Game.Phase);
+				Debug.instance.FPSMultiplier = 1;
 
 				// Right-drag turns the view, the wheel zooms out, the middle button resets the zoom.
 				Microsoft.DirectX.Matrix view = Camera.MainCamera.CurrentView;
@@ -58,9 +64,11 @@ namespace EvreRa.Tests
 				form.ClickAt(0.5f, 0.5f, MouseButtons.Middle);
 				Assert.Equal(0f, Camera.MainCamera.Zoom);
 
-				// Home reloads the target screen's layout.
+				// Home reloads the target screen's layout from its file.
+				Gui.ScreenTemplate.Pane back = Game.Pane("TargetUI", "targetback");
+				back.position = new Microsoft.DirectX.Vector2(0, 0);
 				form.Key(Keys.Home);
-				Assert.NotNull(Gui.FindScreenTemplate("TargetUI"));
+				Assert.Equal(0.45f, back.position.X, 3);
 				Assert.DoesNotContain("ERROR", Game.Log());
 			}
 			finally

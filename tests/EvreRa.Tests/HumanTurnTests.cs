@@ -29,10 +29,33 @@ namespace EvreRa.Tests
 			return s;
 		}
 
-		static bool HumanPhase(Phase.EPhase a, Phase.EPhase b)
+		internal static bool HumanPhase(Phase.EPhase a, Phase.EPhase b)
 		{
 			Object mech = Objects.instance.GetSelectedMech();
 			return (Game.Phase == a || Game.Phase == b) && mech != null && mech.Clan == Human().Clan;
+		}
+
+		/// <summary>Leaves the mouse on a hex near the start that the selected mech can reach and the camera shows.</summary>
+		internal static Vector3 HoverReachableHex(Vector3 start)
+		{
+			Game.RunUntil(() => false, 60);
+			Vector3 grid = Map.convertFromHexagons(start);
+			Vector3 dest = Vector3.Empty;
+			bool found = false;
+			string tried = "";
+			for (int dx = -2; dx <= 2 && !found; dx++)
+				for (int dz = -2; dz <= 2 && !found; dz++)
+				{
+					dest = Map.convertToHexagons(new Vector3(grid.X + dx, 0, grid.Z + dz));
+					Vector2 s = Game.Screen(dest);
+					if ((dx == 0 && dz == 0) || s.X < 0.05f || s.X > 0.95f || s.Y < 0.05f || s.Y > 0.95f)
+						continue;
+					Game.Hover(dest);
+					found = MapSelection.instance.Valid && World.CachedIntersect.X == dest.X && World.CachedIntersect.Z == dest.Z;
+					tried += "\n" + dest + " s " + s.X + "," + s.Y + " valid " + MapSelection.instance.Valid + " cached " + World.CachedIntersect;
+				}
+			Assert.True(found, "no valid hex near " + grid + tried + " cam " + Camera.MainCamera.Position);
+			return dest;
 		}
 
 		[Fact]
@@ -47,24 +70,7 @@ namespace EvreRa.Tests
 				Mech mech = (Mech)Objects.instance.GetSelectedMech();
 				Vector3 start = mech.Position;
 
-				// A reachable hex near the mech that the camera shows.
-				Game.RunUntil(() => false, 60);
-				Vector3 grid = Map.convertFromHexagons(start);
-				Vector3 dest = Vector3.Empty;
-				bool found = false;
-				string tried = "";
-				for (int dx = -2; dx <= 2 && !found; dx++)
-					for (int dz = -2; dz <= 2 && !found; dz++)
-					{
-						dest = Map.convertToHexagons(new Vector3(grid.X + dx, 0, grid.Z + dz));
-						Vector2 s = Game.Screen(dest);
-						if ((dx == 0 && dz == 0) || s.X < 0.05f || s.X > 0.95f || s.Y < 0.05f || s.Y > 0.95f)
-							continue;
-						Game.Hover(dest);
-						found = MapSelection.instance.Valid && World.CachedIntersect.X == dest.X && World.CachedIntersect.Z == dest.Z;
-						tried += "\n" + dest + " s " + s.X + "," + s.Y + " valid " + MapSelection.instance.Valid + " cached " + World.CachedIntersect;
-					}
-				Assert.True(found, "no valid hex near " + grid + tried + " cam " + Camera.MainCamera.Position);
+				Vector3 dest = HoverReachableHex(start);
 				Vector2 p = Game.Screen(dest);
 				form.ClickAt(p.X, p.Y);
 				Assert.True(Game.RunUntil(() => HumanPhase(Phase.EPhase.ePlayer1ChooseTarget, Phase.EPhase.ePlayer2ChooseTarget), 3000), "no attack for the human, " + Game.Phase + " valid " + MapSelection.instance.Valid + " at " + p.X + "," + p.Y + " dest " + dest + " cached " + World.CachedIntersect + " mech " + start);

@@ -78,6 +78,8 @@ namespace EvreRa.Tests
 			Network joiner = new Network();
 			try
 			{
+				// What the last battle of an earlier session left; the joiner has played none.
+				Online.instance.CRC = 1234;
 				EnterLobby();
 				Game.ClickPane("LobbyUI", "host");
 				Assert.True(Game.RunUntil(() => Lobby.instance.AvailableGames.Count > 0, 50), "game not listed");
@@ -107,7 +109,9 @@ namespace EvreRa.Tests
 				Network.Packet sync = Received(joiner, Network.Packet.EMessage.eSync);
 				Network.Packet reply = new Network.Packet(Network.Packet.EMessage.eSync);
 				reply.owner = (int)Online.EType.eJoin;
-				reply.addInt(sync.getInt());
+				// A fresh joiner's first sync carries 0, and so must the host's.
+				Assert.Equal(0, sync.getInt());
+				reply.addInt(0);
 				reply.addInt(sync.getInt());
 				Game.RunUntil(() => false, 20);
 				Assert.Equal(Phase.EPhase.ePrimarySync, Game.Phase);
@@ -140,13 +144,13 @@ namespace EvreRa.Tests
 				EnterLobby();
 				Assert.Empty(Lobby.instance.AvailableGames);
 				// Games other copies list show at the next refresh, four seconds on.
-				lobby.Answer("WriteOnlineGame.php", "data=Other battle\n10.0.0.7\n0.9\nSomeone\n0000\n", "10.0.0.7");
+				lobby.Answer("WriteOnlineGame.php", "data=Other battle\n127.0.0.7\n0.9\nSomeone\n0000\n", "127.0.0.7");
 				lobby.Answer("WriteOnlineGame.php", "data=Second battle\n127.0.0.2\n" + dx.Form1.Version + "\nAnother\n0000\n", "127.0.0.2");
 				Debug.instance.FPSMultiplier = 10;
 				Assert.True(Game.RunUntil(() => Lobby.instance.AvailableGames.Count == 2, 500), "no refresh");
 				Lobby.AvailableGame game = (Lobby.AvailableGame)Lobby.instance.AvailableGames[0];
 				Assert.Equal("Other battle", game.name);
-				Assert.Equal("10.0.0.7", game.ip);
+				Assert.Equal("127.0.0.7", game.ip);
 				Assert.Equal("0.9", game.version);
 				Assert.Equal("Someone", game.hostname);
 				Assert.Equal(Online.NullPort, game.port);

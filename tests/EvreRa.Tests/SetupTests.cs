@@ -17,11 +17,13 @@ namespace EvreRa.Tests
 				form.ClickAt(menu.position.X, menu.position.Y + menu.size.Y * 0.5f);
 				Assert.True(GameSetup.instance.Active);
 				Game.ClickPane("GameSetupUI", "100tonsbutton");
+				// One click flips the setting read from the options.
+				bool randomPilots = !GameSetup.instance.HasRandomPilots;
 				Game.ClickPane("GameSetupUI", "randompilotbutton");
-				bool randomPilots = GameSetup.instance.HasRandomPilots;
+				Assert.Equal(randomPilots, GameSetup.instance.HasRandomPilots);
 				Game.ClickPane("GameSetupUI", "desertbutton");
 
-				// The first mech five times is over 100 tons for any mech of 25 tons or more.
+				// Enough of the first mech to go over 100 tons.
 				Mech.MechTemplate first = (Mech.MechTemplate)GameSetup.instance.getValidMechTemplates()[0];
 				int count = (int)(100 / first.weight) + 1;
 				for (int i = 0; i < count; i++)
