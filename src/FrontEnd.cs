@@ -108,7 +108,6 @@ namespace EvreRa
 					Scene.SetActiveScene(this, Lobby.instance);
 					break;
 				case 3:
-					playMusic = false;
 					Scene.SetActiveScene(this, Credits.instance);
 					break;
 				case 4:

@@ -388,7 +388,7 @@ namespace EvreRa
             Vector3 targetPos=Target.Position;
 
             Player player=Player.getPlayer(Obj.Clan);
-            // With initiative side eP1, cells are scored against the target's reserved position
+            // A side with initiative eFirst scores cells against the target's reserved position
             // rather than its current one.
             if (player.Initiative==Player.EInitiative.eFirst) // allow us to position around reserver targets
                 targetPos=Map.getReservedMechPosition(Target);

@@ -361,5 +361,5 @@ namespace Microsoft.DirectX.Direct3D
 
 	public class Sprite { }
 
-	[Flags] public enum DrawTextFormat { None = 0, Left = 0 }
+	[Flags] public enum DrawTextFormat { None = 0 }
 }

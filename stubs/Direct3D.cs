@@ -7,21 +7,21 @@ using System.Windows.Forms;
 
 namespace Microsoft.DirectX.Direct3D
 {
-	[Flags] public enum VertexFormats { None = 0, Position = 2, Transformed = 4, Normal = 16, PointSize = 32, Diffuse = 64, Texture0 = 0, Texture1 = 256 }
+	[Flags] public enum VertexFormats { Position = 2, Transformed = 4, Normal = 16, PointSize = 32, Diffuse = 64, Texture0 = 0, Texture1 = 256 }
 	[Flags] public enum Usage { None = 0, RenderTarget = 1, WriteOnly = 8, Points = 64, Dynamic = 512 }
 	[Flags] public enum LockFlags { None = 0, NoSystemLock = 2048 }
 	[Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
 	[Flags] public enum MeshFlags { Managed = 0x220, SystemMemory = 0x110, SimplifyVertex = 2 }
 	[Flags] public enum CreateFlags { SoftwareVertexProcessing = 32 }
-	public enum Pool { Default, Managed, SystemMemory }
-	public enum Format { Unknown = 0, X8R8G8B8 = 22 }
-	public enum PrimitiveType { PointList = 1, LineList, LineStrip, TriangleList, TriangleStrip, TriangleFan }
-	public enum Blend { Zero = 1, One, SourceColor, InvSourceColor, SourceAlpha, InvSourceAlpha }
-	public enum Cull { None = 1, Clockwise, CounterClockwise }
-	public enum FogMode { None, Exp, Exp2, Linear }
+	public enum Pool { Default, Managed }
+	public enum Format { X8R8G8B8 = 22 }
+	public enum PrimitiveType { PointList = 1, LineStrip = 3, TriangleStrip = 5 }
+	public enum Blend { Zero = 1, One, SourceAlpha = 5, InvSourceAlpha }
+	public enum Cull { None = 1, CounterClockwise = 3 }
+	public enum FogMode { Linear = 3 }
 	public enum LightType { Point = 1, Spot, Directional }
-	public enum DeviceType { Hardware = 1, Reference, Software }
-	public enum SwapEffect { Discard = 1, Flip, Copy }
+	public enum DeviceType { Hardware = 1 }
+	public enum SwapEffect { Discard = 1 }
 	public enum DepthFormat { D16 = 80 }
 
 	public struct Material

@@ -7,9 +7,9 @@ using System.Threading;
 
 namespace Microsoft.DirectX.DirectPlay {
 	public enum FindHostsFlags {None = 0};
-	public enum ConnectFlags {None = 0, OkToQueryForAddressing = 1};
-	public enum SendFlags {None = 0, Guaranteed = 8};
-	public enum ResultCode {Success = 0, NoConnection, ConnectionLost};
+	public enum ConnectFlags {OkToQueryForAddressing = 1};
+	public enum SendFlags {Guaranteed = 8};
+	public enum ResultCode {Success = 0, NoConnection};
 
 	public class Address : IDisposable {
 		public static readonly Guid ServiceProviderTcpIp = new Guid("ebfe7ba0-628d-11d2-ae0f-006097b01411");

@@ -1,13 +1,12 @@
-// Stand-in for Managed DirectX 1.1 DirectSound: plays nothing and needs no sound file. It keeps
-// what the program sets (volume, frequency, position, playing or not) so that a caller can see it.
+// Stand-in for Managed DirectX 1.1 DirectSound: plays nothing and needs no sound file.
 using System;
 using System.Windows.Forms;
 
 namespace Microsoft.DirectX.DirectSound
 {
-	public enum CooperativeLevel { Normal = 1, Priority, WritePrimary }
+	public enum CooperativeLevel { Normal = 1 }
 
-	[Flags] public enum BufferPlayFlags { Default = 0, Looping = 1 }
+	[Flags] public enum BufferPlayFlags { Looping = 1 }
 
 	public class Device : IDisposable
 	{
@@ -24,7 +23,6 @@ namespace Microsoft.DirectX.DirectSound
 	public class Buffer : IDisposable
 	{
 		public int Volume, Frequency = 22050;
-		public bool Playing;
 
 		public Buffer(BufferDescription description, Device device) { }
 
@@ -32,18 +30,16 @@ namespace Microsoft.DirectX.DirectSound
 
 		public void SetCurrentPosition(int position) { }
 
-		public void Play(int priority, BufferPlayFlags flags) { Playing = true; }
+		public void Play(int priority, BufferPlayFlags flags) { }
 
-		public void Stop() { Playing = false; }
+		public void Stop() { }
 
-		public void Dispose() { Playing = false; }
+		public void Dispose() { }
 	}
 
 	public class SecondaryBuffer : Buffer
 	{
-		public string File;
-
-		public SecondaryBuffer(string file, BufferDescription description, Device device) { File = file; }
+		public SecondaryBuffer(string file, BufferDescription description, Device device) { }
 	}
 
 	public class Buffer3D : IDisposable

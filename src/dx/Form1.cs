@@ -73,8 +73,7 @@ namespace dx
 
 		/// <summary>
 		/// Active scenes are processed, then drawn, with the frame's time in seconds, times the
-		/// debug FPS multiplier. App scales
-		/// the time it is given, so each scene gets it afresh.
+		/// debug FPS multiplier. App scales the time it is given, so each scene gets it afresh.
 		/// </summary>
 		public void Frame()
 		{
