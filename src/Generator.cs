@@ -325,6 +325,7 @@ namespace EvreRa {
 				obj.DeInitialise();
 			}
 			ObjectList.Clear();
+			Object.Id = World.instance.ID + 1;
 		}
 		public ArrayList ObjectList {
 			get {return objects;}

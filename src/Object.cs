@@ -24,7 +24,7 @@ namespace EvreRa
         private ERangeType rangeType = ERangeType.eShort;
         private int id = -1;
         private int type = (int)EType.eNone;
-        static int Id = 0;
+        internal static int Id = 0;
         private int selectedIndex = -1;
         private bool dead = false;
         private bool collides = false;

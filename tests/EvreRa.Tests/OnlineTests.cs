@@ -78,8 +78,9 @@ namespace EvreRa.Tests
 			Network joiner = new Network();
 			try
 			{
-				// What the last battle of an earlier session left; the joiner has played none.
+				// What earlier battles left, a last CRC and numbered objects; the joiner has played none.
 				Online.instance.CRC = 1234;
+				new Object();
 				EnterLobby();
 				Game.ClickPane("LobbyUI", "host");
 				Assert.True(Game.RunUntil(() => Lobby.instance.AvailableGames.Count > 0, 50), "game not listed");
@@ -106,6 +107,8 @@ namespace EvreRa.Tests
 				mine.addInt(4);
 				joiner.Send(mine);
 				Assert.True(Game.RunUntil(() => Scene.TheApp.Active, 200), "no battle");
+				// Packets name objects by number, so mechs are numbered as in a fresh copy, next after the world.
+				Assert.IsType<Mech>(Objects.instance.GetObject(World.instance.ID + 1));
 				Network.Packet sync = Received(joiner, Network.Packet.EMessage.eSync);
 				Network.Packet reply = new Network.Packet(Network.Packet.EMessage.eSync);
 				reply.owner = (int)Online.EType.eJoin;
