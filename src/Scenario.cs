@@ -507,7 +507,10 @@ namespace EvreRa
 			}
 			Player.Players.Add(player1);
 			Player.Players.Add(player2);
-			// Player order also depends on DamageThisPhase, which this resets to zero.
+			// Player order also depends on DamageThisPhase, which a battle left part-way keeps, so
+			// each battle starts from none and the first order is the coin toss.
+			Player1.DamageThisPhase = 0;
+			Player2.DamageThisPhase = 0;
 			CalculatePlayerOrder();
 		}
 

@@ -28,5 +28,35 @@ namespace EvreRa.Tests
 				Game.BackToMenu();
 			}
 		}
+
+		/// <summary>The side placed first, then each mech's pilot, of a battle started from the seed.</summary>
+		static string StartFrom(int seed)
+		{
+			Rand.Set(seed);
+			Game.StartGame(0, 0);
+			Assert.True(Scene.TheApp.Active);
+			string start = ((Player)Player.Players[0]).Clan.Name;
+			foreach (Mech mech in Mech.Mechs)
+				start += " " + mech.Pilot.GunnerySkill + "/" + mech.Pilot.PilotingSkill;
+			return start;
+		}
+
+		[Fact]
+		public void ABattleLeftAfterAHitLeavesTheNextOneAsFromAFreshStart()
+		{
+			TestForm form = Game.Form;
+			try
+			{
+				string fresh = StartFrom(5);
+				// The side that lost the toss takes a hit, and the battle is left before the turn's end.
+				((Player)Player.Players[1]).Clan.DamageThisPhase = 10;
+				Game.Quit(0);
+				Assert.Equal(fresh, StartFrom(5));
+			}
+			finally
+			{
+				Game.BackToMenu();
+			}
+		}
 	}
 }
