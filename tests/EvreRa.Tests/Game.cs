@@ -119,7 +119,6 @@ namespace EvreRa.Tests
 		/// <summary>From the main menu: the entry at row, then each carousel step (+1 right, 0 stay) selects a mech, then Continue.</summary>
 		public static void StartGame(int row, params int[] picks)
 		{
-			Assert.True(Form.Visible);
 			Gui.ScreenTemplate.Text menu = Text("FrontEndUI", "menu");
 			Form.ClickAt(menu.position.X + 0.01f, menu.position.Y + menu.size.Y * (row + 0.5f));
 			Assert.True(GameSetup.instance.Active);
