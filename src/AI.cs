@@ -571,17 +571,14 @@ namespace EvreRa
 			target = -1;
 			activateMelee = false;
 
-			// At most one expired entry is removed per call. The loop breaks straight after
-			// Remove, because changing the list during foreach would throw. Other entries that
-			// reach zero in the same phase stay until later calls, and their timeout goes negative
-			// in the meantime.
-			foreach(AttackedBy a in attacked)
+			// Every expired entry is removed; the loop runs over a copy, because changing the list
+			// during foreach would throw.
+			foreach(AttackedBy a in attacked.ToArray())
 			{
 				a.timeout--;
 				if(a.timeout <= 0)
 				{
 					attacked.Remove(a);
-					break;
 				}
 			}
 		}

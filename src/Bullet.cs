@@ -31,7 +31,7 @@ namespace EvreRa
 			dir.Normalize();
 			dir *= missileTemplate.length;
 
-			points[0] = points[1] - dir;
+			points[0] = points[1] + dir;
 		}
 		
 		public override void Process(RenderInfo Info)

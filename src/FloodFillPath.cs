@@ -44,7 +44,6 @@ namespace EvreRa{
 			float length=(float)Math.Sqrt(0.75f*0.75f+0.5f*0.5f);
 			float x=0.75f/length;
 			float z=0.5f/length;
-			fastest=int.MaxValue;
 			angles=new Vector2[]{new Vector2(0,1),new Vector2(x,z),new Vector2(x,-z),new Vector2(0,-1),new Vector2(-x,-z),new Vector2(-x,z)};
 		}
 		public Vector3 getDestination()
@@ -386,6 +385,8 @@ namespace EvreRa{
 		int z1=(int)(i.start.Z);
 		// The grid diagonal caps the flood depth; for a 30 by 40 map the cap is 50.
 		maxout=(int)(Math.Sqrt(i.width*i.width+i.depth*i.depth));
+		// Each search starts with no best count, so none is left from an earlier one.
+		fastest=int.MaxValue;
 		doFill(i,x1,z1);
 
 
@@ -397,9 +398,9 @@ namespace EvreRa{
 		int endX=(int)(i.end.X);
 		int endZ=(int)(i.end.Z);
 
-		GetPath(i,endX,endZ);
+		bool reached=GetPath(i,endX,endZ);
 		
-		bool outcome=getCosts(i);
+		bool outcome=getCosts(i)&&reached;
 
 		strip(i);
 
@@ -436,7 +437,7 @@ namespace EvreRa{
 
 		}
 
-		void GetPath(Info i, int x, int z)
+		bool GetPath(Info i, int x, int z)
 			{
 
 			path.Insert(0,new Vector3(x,0,z));
@@ -445,7 +446,7 @@ namespace EvreRa{
 			// target.
 			if((int)(i.start.X)==x&&(int)(i.start.Z)==z)
 			{
-			return;
+			return true;
 			}
 			
 
@@ -500,13 +501,22 @@ namespace EvreRa{
 
 					}
 		
+		// No neighbour was reached by the fill, so no route leads here: only the start hex stays.
+		if(mindist==int.MaxValue)
+		{
+			path.Clear();
+			directions.Clear();
+			path.Add(new Vector3((int)(i.start.X),0,(int)(i.start.Z)));
+			return false;
+		}
+
 		// Adding half of the six directions turns the step toward the best neighbour around to
 		// face the direction of travel.
 		int revi=(besti+Directions/2)%Directions;
 
 		directions.Insert(0,angles[revi]);
 		
-		GetPath(i,bestx,bestz);
+		return GetPath(i,bestx,bestz);
 			
 		
 		}

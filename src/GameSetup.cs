@@ -189,6 +189,7 @@ namespace EvreRa
 			currentIndex = 0;
 			anchorAngle = 0;
 			destAngle = 0;
+			rotateTime = 0;
 			colorIndex = 0;
 			selectedMechs.Clear();
 		}
@@ -299,6 +300,7 @@ namespace EvreRa
 			anchorAngle = 0;
 			destAngle = 0;
 			angleAdd = 0;
+			rotateTime = 0;
 			mechHolders.Clear();
 			foreach (Mech.MechTemplate temp in Mech.templates)
 			{
@@ -597,8 +599,8 @@ namespace EvreRa
 					{
 						rotateTime -= Info.Time;
 						// Snapping to destAngle when the timer runs out stops the float
-						// interpolation from overshooting, and it is the only place rotateTime
-						// goes back to zero so new rotations and selections are allowed again.
+						// interpolation from overshooting, and rotateTime goes back to zero so new
+						// rotations and selections are allowed again.
 						if (rotateTime < 0)
 						{
 							rotateTime = 0;
@@ -905,6 +907,9 @@ namespace EvreRa
 						Mymod.use = false;
 					}
 				}
+				checkForAtLeastOneMod();
+				updateSelectedMechs();
+				UpdateAvailableMechs();
 			}
 		}
 		public void SetModFromNetwork(Network.Packet packet)

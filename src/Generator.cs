@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Text;
+using System.Globalization;
 
 namespace EvreRa {
 	public class Network {
@@ -123,14 +124,14 @@ namespace EvreRa {
 			}
 			public void addVector3(Microsoft.DirectX.Vector3 vec) {
 				int i = Size();
-				data[i++] = vec.X.ToString();
-				data[i++] = vec.Y.ToString();
-				data[i++] = vec.Z.ToString();
+				data[i++] = vec.X.ToString(CultureInfo.InvariantCulture);
+				data[i++] = vec.Y.ToString(CultureInfo.InvariantCulture);
+				data[i++] = vec.Z.ToString(CultureInfo.InvariantCulture);
 			}
 			public Microsoft.DirectX.Vector3 getVector3() {
-				float x = float.Parse(data[currentIndex++]);
-				float y = float.Parse(data[currentIndex++]);
-				float z = float.Parse(data[currentIndex++]);
+				float x = float.Parse(data[currentIndex++], CultureInfo.InvariantCulture);
+				float y = float.Parse(data[currentIndex++], CultureInfo.InvariantCulture);
+				float z = float.Parse(data[currentIndex++], CultureInfo.InvariantCulture);
 				return new Microsoft.DirectX.Vector3(x, y, z);
 			}
 			public void addString(string s) {
@@ -149,10 +150,10 @@ namespace EvreRa {
 			}
 			public void addFloat(float f) {
 				int i = Size();
-				data[i++] = f.ToString();
+				data[i++] = f.ToString(CultureInfo.InvariantCulture);
 			}
 			public float getFloat() {
-				return float.Parse(data[currentIndex++]);
+				return float.Parse(data[currentIndex++], CultureInfo.InvariantCulture);
 			}
 			public void addBool(bool b) {
 				int i = Size();
@@ -303,7 +304,9 @@ namespace EvreRa {
 		private void connection_SessionTerminated(object sender, Microsoft.DirectX.DirectPlay.SessionTerminatedEventArgs e) {
 			// close the connection
 			Network.Packet packet = new Network.Packet(Packet.EMessage.eSessionTerminated);
-			newPackets.Add(packet);
+			lock (Online.instance) {
+				newPackets.Add(packet);
+			}
 			// Close the connection now
 			Deinit();
 		}
@@ -721,6 +724,7 @@ namespace EvreRa {
 				System.IO.StreamReader _Answer = new System.IO.StreamReader(Answer);
             
 				result = _Answer.ReadToEnd();
+				WebResp.Close();
 
 				if (contactType == EContactType.eReadGames) {
 					Lobby.instance.AvailableGames.Clear();
@@ -880,7 +884,7 @@ namespace EvreRa {
 
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.Load(xmlFile);
-			System.Xml.XmlNode globals = doc.FirstChild;
+			System.Xml.XmlNode globals = doc.DocumentElement;
 
 			ArrayList oldNodes = new ArrayList(12);
 			foreach (System.Xml.XmlNode node in globals.ChildNodes) {
@@ -888,21 +892,27 @@ namespace EvreRa {
 					foreach (System.Xml.XmlNode option in node.ChildNodes) {
 						System.Xml.XmlElement newNode = null;
 						if (option.Name == "UserName") {
-							newNode = doc.CreateElement("UserName", userName);
+							newNode = doc.CreateElement("UserName");
+							newNode.SetAttribute("value", userName);
 						} else if (option.Name == "GameName") {
-							newNode = doc.CreateElement("GameName", gameName);
+							newNode = doc.CreateElement("GameName");
+							newNode.SetAttribute("value", gameName);
 						} else if (option.Name == "RandomPilots") {
-							newNode = doc.CreateElement("RandomPilots", randomPilots.ToString());
+							newNode = doc.CreateElement("RandomPilots");
+							newNode.SetAttribute("value", randomPilots.ToString());
 						} else if (option.Name == "Tons") {
-							newNode = doc.CreateElement("Tons", tons.ToString());
+							newNode = doc.CreateElement("Tons");
+							newNode.SetAttribute("value", tons.ToString());
 						} else if (option.Name == "WorldType") {
-							newNode = doc.CreateElement("WorldType", worldType);
+							newNode = doc.CreateElement("WorldType");
+							newNode.SetAttribute("value", worldType);
 						} else if (option.Name == "Mods") {
 							string mods = "";
 							foreach (string m in selectedMods) {
 								mods += m + "^";
 							}
-							newNode = doc.CreateElement("Mods", mods);
+							newNode = doc.CreateElement("Mods");
+							newNode.SetAttribute("value", mods);
 						}
 						if (newNode != null) {
 							node.InsertBefore(newNode, option);

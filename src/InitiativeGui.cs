@@ -71,6 +71,7 @@ namespace EvreRa
                     destinationDamage.Y=p1damage;
                 }
                 total=currentDamage.X+currentDamage.Y;
+                if (total==0) total=1;
 
                 Pane pane1=CreatePane("initpane");
                 pane1.SetColour(Scenario.instance.Player1.Color.ToArgb());

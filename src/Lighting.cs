@@ -247,7 +247,7 @@ namespace EvreRa
                 dist.Y=0f;
 
                 Color color=e.Colour;
-                if (e.Time>=0)
+                if (e.Time>0)
                 {
                     // Brightness fades in step with remaining time: half the time left gives half
                     // the colour.

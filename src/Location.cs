@@ -403,7 +403,7 @@ namespace EvreRa
 				}
 				if (template.armorHitTexture != "" && owner == MechGui.instance.Target)
 				{
-					MechGui.instance.AddLocationHit(template.armorHitTexture, GetFlashTime(amount), true);
+					MechGui.instance.AddLocationHit(template.armorHitTexture, GetFlashTime(a - armour), true);
 				}
 			}
 			if (amount > 0.0f && structure > 0.0f)
@@ -427,7 +427,7 @@ namespace EvreRa
 				}
 				if (template.structureHitTexture != "" && owner == MechGui.instance.Target)
 				{
-					MechGui.instance.AddLocationHit(template.structureHitTexture, GetFlashTime(amount), false);
+					MechGui.instance.AddLocationHit(template.structureHitTexture, GetFlashTime(s - structure), false);
 				}
 			}
 			// LoseChunk fires only on the hit that takes structure from positive to zero, never

@@ -223,6 +223,7 @@ namespace EvreRa
 				Packet p = new Packet(Packet.EMessage.eFallDamage);
 				p.addInt(obj);
 				p.addString(locationName);
+				p.addFloat(amount);
 				p.addBool(critical);
 				return p;
 			}
@@ -230,6 +231,7 @@ namespace EvreRa
 			{
 				obj = packet.getInt();
 				locationName = packet.getString();
+				amount = packet.getFloat();
 				critical = packet.getBool();
 				if (Debug.instance.Desync)
 				{
@@ -282,6 +284,7 @@ namespace EvreRa
 				p.addString(damageInfo.side);
 				p.addVector3(damageInfo.direction);
 				p.addFloat(damageInfo.actualDamage);
+				p.addBool(deathFromAbove);
 				return p;
 			}
 			public void ConvertFromNetworkPacket(Packet packet)
@@ -295,6 +298,7 @@ namespace EvreRa
 				damageInfo.side = packet.getString();
 				damageInfo.direction = packet.getVector3();
 				damageInfo.actualDamage = packet.getFloat();
+				deathFromAbove = packet.getBool();
 				if (Debug.instance.Desync)
 				{
 					Debug.instance.AddDesyncLog("Damage log\n");

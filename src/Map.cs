@@ -585,9 +585,9 @@ namespace EvreRa
 					if (e != null && e != currentElement)
 					{
 						currentElement = e;
-						// Compares exact vectors, so a sample only skips the check when it lands
-						// exactly on toIgnore.
-						if (ignorePosition == false || pos != toIgnore)
+						// The cell holding toIgnore is skipped whole, so the target's own cell never
+						// blocks.
+						if (ignorePosition == false || e != Map.GetAt(toIgnore))
 						{
 							if (e.LOSCost > 0)
 								return false;
@@ -633,14 +633,15 @@ namespace EvreRa
 				return false;
 
 			Mech m = (Mech)obj;
-			if (checkDFA && e.ContainsMech(obj))
+			if (e.ContainsMech(obj))
 			{
 				//if we are close to the other mech, and we are falling, we maybe okay.
 				Object mech = e.getContainedMech(obj);
 
-				// A cell occupied by another mech is allowed only as a death-from-above landing;
-				// dfa is set for the caller and is left unchanged on any other path.
-				if(mech != null && m.isJumping() &&m.canDoDeathFromAbove(mech))
+				// A cell occupied by another mech is allowed only as a death-from-above landing,
+				// when checkDFA asks for one; dfa is set for the caller and is left unchanged on
+				// any other path.
+				if(checkDFA && mech != null && m.isJumping() &&m.canDoDeathFromAbove(mech))
 				{
 					dfa = true;
 					return true;

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using Microsoft.DirectX;
 using System.Drawing;
 namespace EvreRa
@@ -23,21 +24,21 @@ namespace EvreRa
 		}
 
 		/// <summary>
-		/// Expects exactly "x,y,z". float.Parse follows the current culture, so a locale with comma
-		/// decimals breaks this format. Fewer than three parts throws IndexOutOfRangeException.
+		/// Expects exactly "x,y,z", with a point for decimals whatever the current culture. Fewer
+		/// than three parts throws IndexOutOfRangeException.
 		/// </summary>
 		Vector3 LoadVector(XmlAttribute val) {
 			String text = val.InnerText;
 			String[] parts = text.Split(',');
 
-			return new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+			return new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
 		}
 
 		Vector2 LoadVector2(XmlAttribute val) {
 			String text = val.InnerText;
 			String[] parts = text.Split(',');
 
-			return new Vector2(float.Parse(parts[0]), float.Parse(parts[1]));
+			return new Vector2(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
@@ -85,7 +86,7 @@ namespace EvreRa
 		}
 
 		float LoadFloat(XmlAttribute val) {
-			return float.Parse(val.InnerText);
+			return float.Parse(val.InnerText, CultureInfo.InvariantCulture);
 		}
 
 		int LoadInt(XmlAttribute val) {
@@ -655,9 +656,9 @@ namespace EvreRa
 		}
 
 		/// <summary>
-		/// A pane or text whose name already exists on the screen is fetched and edited, but it is
-		/// still added again at the end, so the list can hold the same object twice. Name has to
-		/// come first: any property read before it meets a null pane and throws.
+		/// A pane or text whose name already exists on the screen is fetched and edited, and only a
+		/// new one is added to the list. Name has to come first: any property read before it meets
+		/// a null pane and throws.
 		/// </summary>
 		void LoadPane(Gui.ScreenTemplate screen, XmlNode obj) {
 			Gui.ScreenTemplate.Pane pane = null;
@@ -697,7 +698,8 @@ namespace EvreRa
                 }
 			}
 
-			screen.panes.Add( pane );
+			if( !screen.panes.Contains( pane ) )
+				screen.panes.Add( pane );
 		}
 
 		void LoadText(Gui.ScreenTemplate screen, XmlNode obj) {
@@ -727,12 +729,13 @@ namespace EvreRa
 				}
 			}
 
-			screen.text.Add( text );
+			if( !screen.text.Contains( text ) )
+				screen.text.Add( text );
 		}
 
 		/// <summary>
 		/// An existing screen template with the same name is reused and extended with further panes
-		/// and texts, yet it is added to Gui.templates again. The Name element must come before
+		/// and texts, and only a new one is added to Gui.templates. The Name element must come before
 		/// Pane and Text, or those receive a null screen.
 		/// </summary>
 		void LoadScreen(XmlNode obj) {
@@ -755,7 +758,8 @@ namespace EvreRa
 			}
 
 			Debug.instance.AddLog( "- loaded screen " + screen.name );
-			Gui.templates.Add( screen );
+			if( !Gui.templates.Contains( screen ) )
+				Gui.templates.Add( screen );
 		}
 
 		/// <summary>
@@ -1131,10 +1135,9 @@ namespace EvreRa
 				Debug.instance.AddLog(" - ERROR failed to load " + file + " : " + ex.Message);
 				return false;
 			}
-			// Only the document's first child is examined, so an XML declaration or comment ahead
-			// of the root makes this node something other than "Map" and the whole file is
-			// rejected with false.
-			XmlNode node = ((XmlDocument)doc).FirstChild;
+			// The root element is examined, so an XML declaration or comment ahead of it is passed
+			// over.
+			XmlNode node = ((XmlDocument)doc).DocumentElement;
 
 			String name = node.Name;
 			// Every data file shares the single "Map" root; the child element names alone decide

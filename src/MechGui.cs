@@ -653,6 +653,9 @@ namespace EvreRa
 			pane.size.Y = lineHeight * mech.Weapons.Count + ((yChange) * mech.Weapons.Count);
 
 			blockingLocations = 0;
+			// Room for every weapon, so any number of selected melee weapons can be recorded.
+			if (blockingLocation.Length < mech.Weapons.Count)
+				blockingLocation = new Location[mech.Weapons.Count];
 			// draw weapons
 			foreach (Weapon weapon in mech.Weapons)
 			{
@@ -783,10 +786,9 @@ namespace EvreRa
 			{
 				pane = CreatePane("weaponheat");
 				pane.position.Y = y;
-				// Heat is scaled against 10, giving red 255 and blue 0 at heat 10, or red 127 and
-				// blue 127 at heat 5. A weapon heat above 10 would push the red channel past 255
-				// and make FromArgb throw.
-				float percHeat = weapon.Heat/10.0f;
+				// Heat is scaled against 10, giving red 255 and blue 0 at heat 10 or more, or red
+				// 127 and blue 127 at heat 5.
+				float percHeat = System.Math.Min(weapon.Heat/10.0f, 1.0f);
 				Color heatColour = Color.FromArgb((int)(percHeat * 255), 0, (int)((1.0f - percHeat) * 255));
 				pane.SetColour(heatColour.ToArgb());
 
@@ -800,10 +802,8 @@ namespace EvreRa
 					// add melee weapon as blocking
 					if (weapon.Melee > 0)
 					{
-						// At most two melee weapons can be recorded per frame; a third selected
-						// melee weapon would overrun the two-entry array. The count is reset at
-						// the start of RenderWeapons, so blocking only affects weapons drawn after
-						// the melee weapon in the list order.
+						// The count is reset at the start of RenderWeapons, so blocking only
+						// affects weapons drawn after the melee weapon in the list order.
 						this.blockingLocation[this.blockingLocations++] = loc;
 					}
 				}

@@ -59,6 +59,8 @@ namespace EvreRa {
             // The render target lives in Pool.Default, so it is recreated on every Reinit and the
             // old one disposed first.
             texture = new Texture(device, 256, 256, 1, Usage.RenderTarget, device.DisplayMode.Format, Pool.Default);
+            if (picture != null)
+                picture.surface = texture;
         }
 
         /// <summary>
@@ -81,6 +83,8 @@ namespace EvreRa {
                 angleDest.Z = 0;
                 distDest.Y = height * 0.4f;
                 distDest.Z = height + height * 0.5f;
+                // Up to two random pans follow before the standard shot comes round again.
+                axis = 1 + (int)(Rand.FluffFloat() * 3);
             }
             else
             {
@@ -91,9 +95,6 @@ namespace EvreRa {
                 distDest.Y = height * 0.4f + Rand.FluffFloat() * (height * 0.2f);
                 distDest.Z = height + Rand.FluffFloat() * height * 0.5f;
             }
-
-            // Between one and three random pans follow before the standard shot comes round again.
-            axis = 1 + (int)(Rand.FluffFloat() * 3);
         }
 
         void render(Device device)

@@ -26,25 +26,28 @@ namespace EvreRa
 		private ArrayList starts = new ArrayList(2);
 
 		/// <summary>
-		/// Each slot keeps only the last name in its list. A slot whose list is empty stays null,
-		/// and DeInit, StopAllMusic and Process will then throw.
+		/// Each slot keeps only the last name in its list; the earlier ones are released. A slot
+		/// whose list is empty stays null, and DeInit, StopAllMusic and Process will then throw.
 		/// </summary>
 		public static void Init()
 		{
 			foreach (string name in frontEndMusic)
 			{
+				if (guiMusic[0] != null) guiMusic[0].music.Deinit();
 				guiMusic[0] = new GuiMusic();
 				guiMusic[0].music = new Music(name);
 			}
 			
 			foreach (string name in AmbientMusic)
 			{
+				if (guiMusic[1] != null) guiMusic[1].music.Deinit();
 				guiMusic[1] = new GuiMusic();
 				guiMusic[1].music = new Music(name);
 			}
 		
 			foreach (string name in ActionMusic)
 			{
+				if (guiMusic[2] != null) guiMusic[2].music.Deinit();
 				guiMusic[2] = new GuiMusic();
 				guiMusic[2].music = new Music(name);
 			}

@@ -326,6 +326,7 @@ namespace EvreRa
 		/// </summary>
 		public override void Init()
 		{
+			base.Init();
 			timeout = 1;
 		}
 		public override void initForGame()

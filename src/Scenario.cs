@@ -534,7 +534,7 @@ namespace EvreRa
 
 			homeClan = Clan.getClan(current.homeClan);
 			setupOtherClan();
-			time = current.time;
+			time = 0.0f;
 			timed = current.time > 0.0f;
 			target = false;
 			currentWorldType = getWorldType(worldType);
@@ -670,7 +670,7 @@ namespace EvreRa
 				return true;
 			}
 			// Time advances only when no end condition fired; a timed scenario ends as a loss when
-			// time wraps back to its start value.
+			// time reaches its limit.
 			++time;
 			if (timed && time == current.time)
 			{

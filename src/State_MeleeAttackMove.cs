@@ -47,7 +47,7 @@ namespace EvreRa
 			if (completeTime > 0)
 			{
 				completeTime -= Info.Time;
-				if (completeTime < 0)
+				if (completeTime <= 0)
 				{
 					completeTime = 0;
 					return EState.eComplete;
@@ -81,6 +81,7 @@ namespace EvreRa
 
 			distance *= percentsin;
 			Vector3 Dest = anchorPos + distance;
+			Info.Obj.Position = Dest;
 
 			// The torso twist is one full sine cycle of amplitude 1, ending at originalFacing.
 			float m = (float)Math.Sin(precent*Math.PI*2);
@@ -89,6 +90,7 @@ namespace EvreRa
 			if (time <= 0)
 			{
 				Info.Obj.SetOrient(originalFacing, Mech.EModelIndex.eTorso);
+				Info.Obj.Position = anchorPos;
 				completeTime = 1;
 			}
 

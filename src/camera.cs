@@ -742,7 +742,7 @@ namespace EvreRa
 			if ( timeout > 0 )
 			{
 				destinationPosition = GetActionPosition( Time );
-				destinationLookAtPosition = globalReplay.getCentre( Time );
+				destinationLookAtPosition = globalReplay.getCentre( 0 );
 
 				lerpToDestination( Time );
 
@@ -750,7 +750,7 @@ namespace EvreRa
 			}
 			
 			position = GetActionPosition( Time );
-			lookAtPosition = globalReplay.getCentre( Time );
+			lookAtPosition = globalReplay.getCentre( 0 );
 
 			ReCalculateView();
 		}

@@ -54,10 +54,10 @@ namespace EvreRa
 				bufferDescription.StaticBuffer = true;
 				bufferDescription.ControlVolume = true;
 
+				buffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer( path, bufferDescription, Audio.device );
 				// Counts live buffers; Dispose decrements only when a buffer existed, keeping the
 				// count balanced.
 				_count++;
-				buffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer( path, bufferDescription, Audio.device );
 				// The file's native rate is kept so pitch always scales from it rather than
 				// compounding on the last value.
 				frequency = buffer.Frequency;
