@@ -10,13 +10,16 @@ namespace EvreRa.Tests
 		public void HotSeatGivesBothSeatsToPeopleAndPlaysATurn()
 		{
 			TestForm form = Game.Form;
-			Debug.instance.FPSMultiplier = 10;
 			try
 			{
-				Game.StartGame(1, 0);
-				Assert.True(GameSetup.instance.Active);
+				// Player 1 passes on while the carousel still turns; player 2 can still select.
+				Game.StartGame(1);
+				form.Key(Keys.Enter);
+				form.Key(Keys.Right);
+				Game.ClickPane("GameSetupUI", "continue");
 				form.Key(Keys.Enter);
 				Game.ClickPane("GameSetupUI", "continue");
+				Debug.instance.FPSMultiplier = 10;
 				Assert.True(Scene.TheApp.Active);
 				Assert.Equal(2, Player.Players.Count);
 				foreach (Player p in Player.Players)

@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using EvreRa;
 using Xunit;
@@ -19,6 +22,25 @@ namespace EvreRa.Tests
 			}
 			Assert.Contains("loading complete", log);
 			Assert.DoesNotContain("ERROR", log);
+
+			// Data files read the same where decimals take a comma.
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(new MapLoader().Load("Data/Screens/TargetUI.xml"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(0.45f, Game.Pane("TargetUI", "targetback").position.X, 3);
+
+			// A file may start with an XML declaration.
+			string file = System.IO.Path.GetTempFileName();
+			File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Map/>\n");
+			Assert.True(new MapLoader().Load(file));
+			File.Delete(file);
 		}
 
 		[Fact]

@@ -1,7 +1,9 @@
 extern alias lobby;
 using System.Collections;
+using System.Globalization;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using EvreRa;
 using Microsoft.DirectX;
@@ -121,6 +123,22 @@ namespace EvreRa.Tests
 				joiner.Send(reply);
 				Assert.True(Game.RunUntil(() => Game.Phase != Phase.EPhase.ePrimarySync, 100), "sync stalled");
 				Assert.False(CRCMismatch.instance.Active);
+
+				// A fall's damage sent from a copy whose decimals take a comma lands whole.
+				Location arm = ((Mech)Objects.instance.GetObject(World.instance.ID + 1)).GetLocation("LArm");
+				float armour = arm.Armour;
+				Log.FallDamage fall = new Log.FallDamage();
+				fall.obj = World.instance.ID + 1;
+				fall.locationName = "LArm";
+				fall.amount = 2.5f;
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				Network.Packet fallen = fall.ConvertToNetworkPacket();
+				Thread.CurrentThread.CurrentCulture = culture;
+				fallen.owner = (int)Online.EType.eJoin;
+				joiner.Send(fallen);
+				Assert.True(Game.RunUntil(() => arm.Armour != armour, 100), "no fall damage");
+				Assert.Equal(armour - 2.5f, arm.Armour);
 
 				// The joiner going away ends the host's battle.
 				joiner.Deinit();

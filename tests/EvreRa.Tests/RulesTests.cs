@@ -149,5 +149,44 @@ namespace EvreRa.Tests
 				Game.BackToMenu();
 			}
 		}
+
+		[Fact]
+		public void AWalledInHexHasNoPathAndATargetsOwnWoodsDoNotHideIt()
+		{
+			try
+			{
+				Mech[] two = Battle();
+				Vector3 grid = Map.convertFromHexagons(two[0].Position);
+				int x = grid.X + 3 < Map.Width - 1 ? (int)grid.X + 3 : (int)grid.X - 3;
+				int z = System.Math.Min(System.Math.Max((int)grid.Z, 1), Map.Length - 2);
+				// The six neighbours; odd columns sit half a cell further along Z.
+				int shift = x % 2;
+				int[,] around = { { 0, 1 }, { 1, shift }, { 1, shift - 1 }, { 0, -1 }, { -1, shift - 1 }, { -1, shift } };
+				for (int i = 0; i < 6; i++)
+					Map.GetAt(x + around[i, 0], z + around[i, 1]).MoveCost = 100;
+				Vector3 dest = Vector3.Empty, desired = Vector3.Empty;
+				Assert.False(two[0].calculatePath(x, z, ref dest, ref desired));
+
+				// Woods in the target's own cell do not block the line to it.
+				Mech enemy = two[1];
+				Map.GetAt(enemy.Position).LOSCost = 1;
+				grid = Map.convertFromHexagons(enemy.Position);
+				Map.Element next = Map.GetAt((int)grid.X, (int)grid.Z - 1);
+				if (next == null || next.ContainsMech(enemy))
+					next = Map.GetAt((int)grid.X, (int)grid.Z + 1);
+				next.LOSCost = 0;
+				Map.IgnorePosition = true;
+				Map.PositionToIgnore = enemy.Position;
+				Map.CurrentObject = enemy;
+				bool seen = Map.LOS(next.position, enemy.Position);
+				Map.IgnorePosition = false;
+				Map.CurrentObject = null;
+				Assert.True(seen);
+			}
+			finally
+			{
+				Game.BackToMenu();
+			}
+		}
 	}
 }

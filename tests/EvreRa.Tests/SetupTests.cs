@@ -22,6 +22,9 @@ namespace EvreRa.Tests
 				Game.ClickPane("GameSetupUI", "randompilotbutton");
 				Assert.Equal(randomPilots, GameSetup.instance.HasRandomPilots);
 				Game.ClickPane("GameSetupUI", "desertbutton");
+				// A pack toggled while the carousel turns rebuilds it, and it still turns and selects.
+				form.Key(Keys.Right);
+				Game.ClickPane("GameSetupUI", "modbutton");
 
 				// Enough of the first mech to go over 100 tons.
 				Mech.MechTemplate first = (Mech.MechTemplate)GameSetup.instance.getValidMechTemplates()[0];
@@ -48,8 +51,8 @@ namespace EvreRa.Tests
 				// The choices were saved on leaving setup, and the next start reads them back.
 				XmlDocument doc = new XmlDocument();
 				doc.Load("Data/Options/LocalOptions.xml");
-				Assert.Equal("100", doc.GetElementsByTagName("Tons")[0].Attributes[0].Value);
-				Assert.Equal("Desert", doc.GetElementsByTagName("WorldType")[0].Attributes[0].Value);
+				Assert.Equal("100", doc.GetElementsByTagName("Tons")[0].Attributes["value"].Value);
+				Assert.Equal("Desert", doc.GetElementsByTagName("WorldType")[0].Attributes["value"].Value);
 				Options.instance.Tons = 400;
 				Options.instance.WorldType = "Normal";
 				new MapLoader().Load("Data/Options/LocalOptions.xml");
