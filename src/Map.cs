@@ -573,6 +573,8 @@ namespace EvreRa
 			const float AMOUNT = .1f;
 			Vector3 pos = P1;
 			Element currentElement = null;
+			// The cell holding toIgnore is skipped whole, so the target's own cell never blocks.
+			Element ignoredElement = ignorePosition ? Map.GetAt(toIgnore) : null;
 			float i = 0;
 			// Unlike getLOSCost this uses a strict less-than, so the sample at exactly P2 is never
 			// tested.
@@ -585,9 +587,7 @@ namespace EvreRa
 					if (e != null && e != currentElement)
 					{
 						currentElement = e;
-						// The cell holding toIgnore is skipped whole, so the target's own cell never
-						// blocks.
-						if (ignorePosition == false || e != Map.GetAt(toIgnore))
+						if (e != ignoredElement)
 						{
 							if (e.LOSCost > 0)
 								return false;
