@@ -621,30 +621,30 @@ namespace EvreRa
 			Player2.DamageThisPhase = 0;
 		}
 		/// <summary>
-		/// Called once per turn; counts live mechs per side despite the variable names.
+		/// Called once per turn; counts live mechs per side.
 		/// </summary>
 		public bool Finished(bool newObj)
 		{
-			int deadPlayer1 = 0;
-			int deadPlayer2 = 0;
+			int alivePlayer1 = 0;
+			int alivePlayer2 = 0;
 			foreach (Object obj in Mech.Mechs)
 			{
 				if (!obj.Dead)
 				{
 					if (obj.Clan.Name == current.homeClan)
 					{
-						++ deadPlayer1;
+						++ alivePlayer1;
 					}
 					else
 					{
-						++ deadPlayer2;
+						++ alivePlayer2;
 					}
 				}
 			}
-			if (deadPlayer1 == 0 || deadPlayer2 == 0)
+			if (alivePlayer1 == 0 || alivePlayer2 == 0)
 			{
 				// If both sides are wiped out together, the home side still wins.
-				win = (deadPlayer2 == 0);
+				win = (alivePlayer2 == 0);
 				return true;
 			}
 			if (Map.MechOnDestination(HomeClan, false))
