@@ -251,7 +251,7 @@ namespace EvreRa
 				++ index;
 			}
 			// Rounding Float times (Count-1) yields an index from 0 to Count-1.
-			int i = (int)Math.Round(Rand.Float("randomplayer") * ((int)listOfIndex.Count - 1));
+			int i = (int)Math.Round(Rand.Float("randomplayer") * (listOfIndex.Count - 1));
 			if (home)
 			{
 				homePlayerIndex = (int)listOfIndex[i];
