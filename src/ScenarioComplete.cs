@@ -26,9 +26,9 @@ namespace EvreRa
       }
       else
       {
-        // GameType 0 reports from the local side's view. Otherwise the winning side's player type
+        // Single player reports from the local side's view. Otherwise the winning side's player type
         // is named.
-        if (Scenario.instance.GameType == 0)
+        if (Scenario.instance.GameType == Scenario.EGameType.eSinglePlayer)
           description = "scenario complete! you "+Scenario.instance.Win+"! press ESC to quit.";
         else
         {
