@@ -24,6 +24,7 @@ namespace EvreRa
 			clans.Add(clan);
 		}
 
+		// Returns the clan with this exact name, or null.
 		public static Clan getClan(string name)
 		{
 			foreach (Clan clan in clans)
@@ -45,7 +46,6 @@ namespace EvreRa
 			int idx = 0;
 			do
 			{
-				// Returns the clan with this exact name, or null.
 				idx = (int)(Rand.Float("rt") * clans.Count);
 			} while(idx >= clans.Count);
 			return (Clan)clans[idx];
