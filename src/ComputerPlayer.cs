@@ -134,10 +134,7 @@ namespace EvreRa
 						{
 							if (Map.OkForMove(x, y, mech))
 							{
-								// The coordinates are still grid indices; the name only reflects
-								// that they are converted later.
-								Vector3 convertToHexagons = new Vector3(x, 0, y);
-								possibleCells.Add(convertToHexagons);
+								possibleCells.Add(new Vector3(x, 0, y));
 							}
 						}
 					}
