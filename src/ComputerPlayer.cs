@@ -145,7 +145,7 @@ namespace EvreRa
 					float actualDistance = MathUtils.Distance2D(destinationHexagons, mech.Position);
 					// Whether the chosen cell is at least half a cell from the mech, measured
 					// before path limits are applied.
-					bool actualJump = actualDistance > 0.5F;
+					bool wantsToMove = actualDistance > 0.5F;
 					GlobalAI.instance.chooseMoveMode(mech, destinationHexagons, target);
 
 					Vector3 lastcell = Vector3.Empty;
@@ -163,7 +163,7 @@ namespace EvreRa
 
 					// If a move was wanted but the path left the mech in place, it turns to face
 					// the last path cell instead; -999 means no turn.
-					if (actualDistance < 0.5F && actualJump)
+					if (actualDistance < 0.5F && wantsToMove)
 					{
 						lastcell = Map.convertToHexagons(lastcell);
 						destinationAngle = MathUtils.AngleToRotateTo(mech, lastcell, (int)mech.GetMovePoints(false));
