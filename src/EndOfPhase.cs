@@ -32,9 +32,7 @@ namespace EvreRa
         string playerTwo = Player.getPlayer2().PlayerType.name+" player";
         // The message always credits player two with initiative, so it relies on
         // CalculatePlayerOrder having set player order that way.
-        string fs = playerTwo+" wins the initiative, "+playerOne+" goes first";
-        
-        description = fs;
+        description = playerTwo+" wins the initiative, "+playerOne+" goes first";
       }
       
       // calculate checksum, for desync checking
