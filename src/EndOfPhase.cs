@@ -74,7 +74,7 @@ namespace EvreRa
           Mech m = (Mech)o;
           m.EndOfPhase();
         }
-        else if (((!scenarioFinished) && o.HasType(Object.EType.eMechPlaceholder)))
+        else if (!scenarioFinished && o.HasType(Object.EType.eMechPlaceholder))
         {
           o.Dead = true;
         }
