@@ -91,8 +91,8 @@ namespace EvreRa
                     float which=Rand.Float("globalai2");
                     // Math.Min guards the index in case the roll reaches 1.0, which would give an
                     // index equal to Count.
-                    int id = Math.Min(playerTargets.Count-1,(int)(which*playerTargets.Count));
-                    Object obj=(Object)playerTargets[id];
+                    int index = Math.Min(playerTargets.Count-1,(int)(which*playerTargets.Count));
+                    Object obj=(Object)playerTargets[index];
                     globalTarget=obj.ID;
                 }
             }
