@@ -269,7 +269,7 @@ namespace EvreRa
             {
                 if (!mech.TheTarget)
                 {
-                    Vector3 diff=(Vector3)Map.CachedDestination;
+                    Vector3 diff=Map.CachedDestination;
                     diff-=e.Cell;
 
                     Vector3 norm=thingHit.Position;
