@@ -403,12 +403,10 @@ namespace EvreRa
 
             if (sorted.Count>0)
             {
-                Vector3 pos=((Element)sorted[0]).Cell;
-                return pos;
+                return ((Element)sorted[0]).Cell;
             }
 
-            Vector3 dester=Map.convertFromHexagons(Obj.Position);
-            return dester;
+            return Map.convertFromHexagons(Obj.Position);
         }
 
 
