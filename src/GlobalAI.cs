@@ -177,8 +177,6 @@ namespace EvreRa
                             // check if the enemy is pointing in the same direction
                             float dot=Vector3.Dot(facing,destToEnemy);
 
-                            Map.Element mapElement=Map.GetAt(enemyobj.Position);
-
                             // got something
                             Object thingHit=Objects.instance.GetTheTarget();
                             if (thingHit!=null)
