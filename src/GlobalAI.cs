@@ -287,9 +287,9 @@ namespace EvreRa
             {
                 // add penalty for chance of shutting down
                 float totalHeat=mech.Heat+mech.WeaponHeat;
-                // reset adds the plain cold-water cost when heat or engine state gives no bigger
+                // addColdWaterCost is set when heat or engine state gives no bigger
                 // penalty; either branch can set it.
-                bool reset=false;
+                bool addColdWaterCost=false;
                 if (totalHeat>20)
                     e.Score+=veryHotWaterHexCost;
                 else if (totalHeat>15)
@@ -297,7 +297,7 @@ namespace EvreRa
                 else if (totalHeat>10)
                     e.Score+=warmWaterHexCost;
                 else
-                    reset=true;
+                    addColdWaterCost=true;
 
                 // add penalty for chance of taking damage
                 int engineSlots=mech.GetSlotsContaining("Engine");
@@ -306,10 +306,10 @@ namespace EvreRa
                 else if (engineSlots<=5)
                     e.Score+=damagedEngineWaterHexCost;
                 else
-                    reset=true;
+                    addColdWaterCost=true;
 
                 // apply generic cost
-                if (reset)
+                if (addColdWaterCost)
                     e.Score+=coldWaterHexCost;
 
                 // healthy pilot bonus
