@@ -250,9 +250,9 @@ namespace EvreRa
         {
             // Modifiers of -100 or less are treated as no weapon able to reach, so distance to the
             // target is used instead: 4 hexes costs 20.
-            int score=mech.getActiveWeaponsToHitModifier(e.DistFromTarget);
-            if (score>-100)
-                e.Score-=score*5;
+            int toHitModifier=mech.getActiveWeaponsToHitModifier(e.DistFromTarget);
+            if (toHitModifier>-100)
+                e.Score-=toHitModifier*5;
             else
                 e.Score-=(int)(e.DistFromTarget*5);
 
