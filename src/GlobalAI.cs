@@ -393,10 +393,10 @@ namespace EvreRa
 
             foreach(Vector3 pos in Cells)
             {
-                float dest=MathUtils.WeaponDistance(Map.convertToHexagons(pos), targetPos);
+                float distFromTarget=MathUtils.WeaponDistance(Map.convertToHexagons(pos), targetPos);
                 float dist=Map.estimateDistance(Obj.Position,pos,facing,!jumping);
 
-                insert(sorted, pos, targetPos, dist, dest, averageMinRange, range, Target, mech);
+                insert(sorted, pos, targetPos, dist, distFromTarget, averageMinRange, range, Target, mech);
             }
 
             if (sorted.Count>0)
