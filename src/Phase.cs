@@ -766,9 +766,9 @@ namespace EvreRa
 		{
 			foreach ( Object obj in Objects.instance.ObjectList )
 			{
-				bool invalid = obj.AI != null;
+				bool hasAI = obj.AI != null;
 				
-				if ( invalid && obj.AI.States.Count != 1 )
+				if ( hasAI && obj.AI.States.Count != 1 )
 				{
 					resetTimer();
 					return EPhase.eWaitForComplete;
