@@ -351,12 +351,12 @@ namespace EvreRa
 			// be assigned an index into this list. 
 			System.Collections.ArrayList mechs = Replay.getValidMechs( Mech.Mechs );
 
-			int equal = 0; // index in degrees.
+			int index = 0; // index in degrees.
 			int inc = 360 / mechs.Count;
 			foreach ( Mech mech in mechs )
 			{
-				mech.SelectedIndex = equal;
-				equal += inc;
+				mech.SelectedIndex = index;
+				index += inc;
 			}
 
 			// The object list is copied, the action log stored and the list restored before
