@@ -509,7 +509,7 @@ namespace EvreRa
 		/// </summary>
 		private class AttackedBy
 		{
-			public static int timeoutFrames = 4;
+			public static int timeoutPhases = 4;
 			public int other;
 			public int timeout;
 		}
@@ -522,13 +522,13 @@ namespace EvreRa
 			{
 				if(a.other == other)
 				{
-					a.timeout = AttackedBy.timeoutFrames;
+					a.timeout = AttackedBy.timeoutPhases;
 					return;
 				}
 			}
 			AttackedBy ab = new AttackedBy();
 			ab.other = other;
-			ab.timeout = AttackedBy.timeoutFrames;
+			ab.timeout = AttackedBy.timeoutPhases;
 			attacked.Add(ab);
 		}
 		public void FlushToIdle()
