@@ -913,10 +913,10 @@ namespace EvreRa
 			{
 				if (obj.HasType( Object.EType.eMech ))
 				{
-					bool homeclan =		Scenario.instance.GameType == Scenario.EGameType.eMultiPlayer ||
+					bool valid =		Scenario.instance.GameType == Scenario.EGameType.eMultiPlayer ||
 										obj.Clan == Scenario.instance.HomeClan;
 
-					if (homeclan)
+					if (valid)
 					{
 						list.Add( obj );
 					}
