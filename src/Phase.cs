@@ -118,8 +118,6 @@ namespace EvreRa
 		
 			if (description.Length > 0)
 			{
-				// The scene is ended and begun again around the GUI draw, because lines cannot be
-				// drawn while x files are rendering.
 				device.EndScene(); // Shame to do this, but we can't render lines whilst rendering x files.
 				gui.CreatePane("back");
 				gui.Render( device );
