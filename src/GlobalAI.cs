@@ -386,8 +386,6 @@ namespace EvreRa
             Vector3 targetPos=Target.Position;
 
             Player player=Player.getPlayer(Obj.Clan);
-            // A side with initiative eFirst scores cells against the target's reserved position
-            // rather than its current one.
             if (player.Initiative==Player.EInitiative.eFirst) // allow us to position around reserver targets
                 targetPos=Map.getReservedMechPosition(Target);
 
