@@ -152,8 +152,6 @@ namespace EvreRa
 
 		public static void decodeNetworkPacket( Network.Packet packet )
 		{
-			// Packets this side sent itself are ignored. Only the other player's packets are
-			// decoded.
 			if (packet.owner == (int)Online.instance.GameType )
 				return; // Own object, already dealt with.
 
