@@ -955,7 +955,7 @@ namespace EvreRa
 			float normalMove = GetMovePoints(false);
 			AI.RunningThisPhase = prevRun;
 
-			return (float)System.Math.Max(jumpingMove, normalMove);
+			return System.Math.Max(jumpingMove, normalMove);
 		}
 
 		/// <summary>
@@ -1022,7 +1022,7 @@ namespace EvreRa
 				movePoints = 0;
 			}
 
-			return (float)System.Math.Max(minimum, movePoints);
+			return System.Math.Max(minimum, movePoints);
 		}
 
 		public bool calculatePath(int x, int z, ref Vector3 newPos, ref Vector3 desired)
@@ -1184,8 +1184,8 @@ namespace EvreRa
 			heat += EstimateHeat(false);
 			Debug.instance.Check = false;
 			// Heat is clamped to the range 0 to 30; the CRC sum below uses this whole number part.
-			heat = (float)System.Math.Max(0, heat);
-			heat = (float)System.Math.Min(30, heat);
+			heat = System.Math.Max(0, heat);
+			heat = System.Math.Min(30, heat);
 		}
 
 		/// <summary>
@@ -2017,7 +2017,7 @@ namespace EvreRa
 				}
 				else
 				{
-					model.position.Y = (float)System.Math.Max(height, Position.Y);
+					model.position.Y = System.Math.Max(height, Position.Y);
 				}
 				model.position.Y += (float)RenderUtils.instance.BiasOffsets[(int)RenderUtils.ERenderBias.eMechShadow];
 				

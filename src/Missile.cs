@@ -241,7 +241,7 @@ namespace EvreRa {
 
                         Vector3 p1 = getTargetPosition(targ);
                         Vector3 f1 = targ.GetFacing(Mech.EModelIndex.eTorso);
-                        float dot = (float)Math.Abs(Vector3.Dot(diff, f1));
+                        float dot = Math.Abs(Vector3.Dot(diff, f1));
 
                         targ.AI.Attacked(Firer);
 

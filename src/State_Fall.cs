@@ -133,7 +133,7 @@ namespace EvreRa
 			float damage = (float)Math.Ceiling(mech.Weight/10f);
 			while (damage > 0 && !mech.Dead)
 			{
-				float this_damage = (float)Math.Min(5, damage);
+				float this_damage = Math.Min(5, damage);
 
 				// With the log active nothing is applied, but damage and slot still advance.
 				if (Log.instance.Active == false)

@@ -81,7 +81,7 @@ namespace EvreRa
 			Vector3 Position = Info.Obj.Position;
 
 			// On landing, Y snaps to the end height and the jet flame is dropped.
-			if ((int)Ret == (int)EState.eComplete)
+			if (Ret == EState.eComplete)
 			{
 				Position.Y = end.Y;
 				flame = null;
@@ -285,7 +285,7 @@ namespace EvreRa
 
 			// Self-damage is weight/10 rounded up, tripled on failure. For example, weight 75
 			// gives 8, or 23 on a failure.
-			float modifier = (float)mech.Template.weight / 10;
+			float modifier = mech.Template.weight / 10;
 
 			if (!successful) modifier *= 3.0f;
 

@@ -343,15 +343,12 @@ namespace EvreRa
 
 		public float getToHitValue(Mech owner, Mech target)
 		{
-			Mech actualOwner = ((Mech)owner);
-			Mech actualTarget = ((Mech)target);
-
-			float range = MathUtils.WeaponDistance(actualOwner.Position, actualTarget.Position);
+			float range = MathUtils.WeaponDistance(owner.Position, target.Position);
 
 			float roll = 0.0f;
 
-			roll += actualOwner.getAttackerToHitModifier("Weapon:" + reference);
-			roll += actualTarget.getTargetToHitModifier(range);
+			roll += owner.getAttackerToHitModifier("Weapon:" + reference);
+			roll += target.getTargetToHitModifier(range);
 			roll += owner.getNumberOfTreesToTarget(target);
 			roll += getWeaponToHitModifier(range);	
 			return roll;
