@@ -674,7 +674,7 @@ namespace EvreRa
 						{
 							// The offset is applied once for each reservation in the cell, so
 							// stacked markers are drawn at rising heights.
-							pos.Y += (float)RenderUtils.instance.BiasOffsets[5];
+							pos.Y += (float)RenderUtils.instance.BiasOffsets[(int)RenderUtils.ERenderBias.eReserved];
 							Object obj = Objects.instance.GetObject(c.obj);
 							if(obj != null)
 							{

@@ -925,7 +925,7 @@ namespace EvreRa
                 if ( standingInWater() ) actualY = Map.getHeightAt( centrePos );
                 // The bias lifts the ring above the ground to avoid depth fighting; in water the
                 // water height is used.
-                centrePos.Y = actualY + (float)RenderUtils.instance.BiasOffsets[ 0 ];
+                centrePos.Y = actualY + (float)RenderUtils.instance.BiasOffsets[ (int)RenderUtils.ERenderBias.eSelected ];
                 Info.device.Transform.World = Matrix.Scaling( scale, 1, scale );
                 Info.device.Transform.World *= Matrix.RotationY( orient );
                 Info.device.Transform.World *= Matrix.Translation( centrePos );
@@ -938,7 +938,7 @@ namespace EvreRa
                     float yInc = 0.001f;
 
                     Textures.SetTexture( "blip2.png", Info.device );
-                    centrePos.Y = Position.Y + (float)RenderUtils.instance.BiasOffsets[ 2 ];
+                    centrePos.Y = Position.Y + (float)RenderUtils.instance.BiasOffsets[ (int)RenderUtils.ERenderBias.eBlip ];
                     foreach ( Mech mech in Mech.Mechs )
                     {
                         if ( mech.Clan != this.Clan )
