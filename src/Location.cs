@@ -296,8 +296,8 @@ namespace EvreRa
 							int amt = Rules.instance.GetPilotingSkillModifier(hit);
 							if (hit == "Gyro")
 							{
-								int hpCount = owner.GetSlotsContaining("Gyro");
-								if (hpCount <= 2)
+								int gyroCount = owner.GetSlotsContaining("Gyro");
+								if (gyroCount <= 2)
 								{
 									amt += 12;
 								}

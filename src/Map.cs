@@ -539,16 +539,16 @@ namespace EvreRa
             while (i <= distance)
             {
 				#region check hexagon objects that can block LOS
-				float lengthFromP2 = 0;
+				float distanceFromIgnored = 0;
 				if (ignorePosition)
 				{
 					Vector3 ignoreVector = pos;
 					ignoreVector -= toIgnore;
-					lengthFromP2 = ignoreVector.Length();
+					distanceFromIgnored = ignoreVector.Length();
 				}
 				// Samples within 0.75 of the ignored position are skipped so that the target's own
 				// cell adds no cost.
-				if (ignorePosition == false || lengthFromP2 >= .75)
+				if (ignorePosition == false || distanceFromIgnored >= .75)
 				{
 					Element e = Map.GetAt(pos);
 					if (e != null && checkedElements.Contains(e) == false)

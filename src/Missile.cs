@@ -350,8 +350,8 @@ namespace EvreRa {
                 if (distanceTravelled > maxDistance) {
                     // Past maxDistance the dot flickers out with a chance rising linearly, e.g. at
                     // 1.5 times maxDistance it hides half the time.
-                    float xx = (distanceTravelled - maxDistance) / maxDistance;
-                    if (Rand.FluffFloat() < xx) {
+                    float overshoot = (distanceTravelled - maxDistance) / maxDistance;
+                    if (Rand.FluffFloat() < overshoot) {
                         dotID.size = 0.0f;
                     } else {
                         dotID.size = missileTemplate.dot.size;

@@ -200,15 +200,15 @@ namespace EvreRa
 				}
 			}
 
-			Vector3 dir9;
+			Vector3 velocity;
 
 			// Velocity points from the weapon to the target, or to the placeholder position on
 			// blind fire, at the missile's own speed.
-			dir9=destination;
-			dir9-=position;
-			dir9.Normalize();
-			dir9*=missile.Speed;
-			missile.Velocity = dir9;
+			velocity=destination;
+			velocity-=position;
+			velocity.Normalize();
+			velocity*=missile.Speed;
+			missile.Velocity = velocity;
 			missile.Firer=Info.Owner;
 			missile.Target=Info.Target;
 

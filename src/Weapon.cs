@@ -138,7 +138,7 @@ namespace EvreRa
 		/// </summary>
 		protected virtual void Fire(WeaponInfo Info)
 		{
-			Object targetO = Objects.instance.GetObject(Info.Owner);
+			Object owner = Objects.instance.GetObject(Info.Owner);
 			if(sound != null)
 			{
 				bool shoot = true;
@@ -152,7 +152,7 @@ namespace EvreRa
 					Sound.Info soundInfo = new Sound.Info();
 					sound.SetPitch(0.9f + (Rand.FluffFloat() * 0.2f) );
 			
-					sound.SetPosition(targetO.Position);
+					sound.SetPosition(owner.Position);
 					sound.Play(soundInfo);
 				}
 			}
@@ -168,7 +168,7 @@ namespace EvreRa
 
 			if(Shots<=0)
 			{
-				SetActive ( false, (Mech)targetO );	
+				SetActive ( false, (Mech)owner );	
 				fired++;
 				setDelay();
 			}
@@ -513,14 +513,14 @@ namespace EvreRa
 						fire.obj = Info.Owner;
 						fire.id = Info.ID;
 
-						bool Player =false;
+						bool hosting =false;
 
 						// When online, a local fire is not applied directly. Only the host sends
 						// the fire packet, and it is limited by NetShots so that one volley sends
 						// no more than MaxShots packets.
 						if(Online.instance.ShouldProcess() == true)
 						{
-							Player = Online.instance.ActivelyHosting();
+							hosting = Online.instance.ActivelyHosting();
 							if(NetShots <= 0)
 							{
 								return Active;
@@ -534,7 +534,7 @@ namespace EvreRa
 						fire.info = Info;
 						Log.instance.AddItem ( fire );
 
-						if(Player)
+						if(hosting)
 						{
 							Network.instance.Send ( fire.ConvertToNetworkPacket() );
 							NetShots--;
