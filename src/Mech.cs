@@ -746,8 +746,7 @@ namespace EvreRa
 		{
 			if (path != null)
 			{
-				int length = path.path.Count-1;
-				return length;				
+				return path.path.Count-1;
 			}
 			return 0;
 		}

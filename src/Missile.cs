@@ -187,12 +187,10 @@ namespace EvreRa {
 
         Vector3 getTargetPosition(Object targ) {
 
-            Vector3 offs = offset;
             // The aim point is offset in the space of the target's first model.
             Model model = (Model)targ.ModelList[0];
             Matrix m = model.World;
-            Vector3 posi = Vector3.TransformCoordinate(offs, m);
-            return posi;
+            return Vector3.TransformCoordinate(offset, m);
         }
 
         float getDamage() {

@@ -205,8 +205,7 @@ namespace EvreRa
             // mesh space, not world space.
             Model model = (Model)ModelList[ 2 ]; // upper torso
             Bounds bounds = Meshes.GetBounds( model.meshName );
-            Vector3 result = bounds.CentrePos();
-            return result;
+            return bounds.CentrePos();
         }
 
         /// <summary>
@@ -227,8 +226,7 @@ namespace EvreRa
             Model model = (Model)ModelList[ 2 ]; // upper torso
             Bounds bounds = Meshes.GetBounds( model.meshName );
             // Unlike the centre position, this one goes through the model's world matrix.
-            Vector3 result = bounds.RandomInternalPos( model.World, randOffset );
-            return result;
+            return bounds.RandomInternalPos( model.World, randOffset );
         }
 
         /// <summary>
