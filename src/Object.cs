@@ -225,7 +225,8 @@ namespace EvreRa
         {
             Model model = (Model)ModelList[ 2 ]; // upper torso
             Bounds bounds = Meshes.GetBounds( model.meshName );
-            // Unlike the centre position, this one goes through the model's world matrix.
+            // The world matrix is passed but RandomInternalPos does not use it, so, like the
+            // centre position, the result is in mesh space.
             return bounds.RandomInternalPos( model.World, randOffset );
         }
 
