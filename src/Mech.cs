@@ -1038,7 +1038,7 @@ namespace EvreRa
 		private bool internalCalculatePath(Vector3 pos, ref Vector3 newPos, ref Vector3 desired)
 		{
 			path = new FloodFillPath();
-			Vector3 direction = GetFacing(0);				
+			Vector3 direction = GetFacing(NumberFacings.eForward);				
 			FloodFillPath.Info pathInfo = new FloodFillPath.Info();
 			pathInfo.obj = this;
 			pathInfo.start = Map.convertFromHexagons(this.position);

@@ -203,7 +203,7 @@ namespace EvreRa
         {
             // Needs at least three models, since index 2 is read directly; the bounds centre is in
             // mesh space, not world space.
-            Model model = (Model)ModelList[ 2 ]; // upper torso
+            Model model = (Model)ModelList[ (int)Mech.EModelIndex.eTorso ]; // upper torso
             Bounds bounds = Meshes.GetBounds( model.meshName );
             return bounds.CentrePos();
         }
@@ -223,7 +223,7 @@ namespace EvreRa
         /// </summary>
         public Vector3 GetRandomTargetPosition( Vector3 randOffset )
         {
-            Model model = (Model)ModelList[ 2 ]; // upper torso
+            Model model = (Model)ModelList[ (int)Mech.EModelIndex.eTorso ]; // upper torso
             Bounds bounds = Meshes.GetBounds( model.meshName );
             // The world matrix is passed but RandomInternalPos does not use it, so, like the
             // centre position, the result is in mesh space.

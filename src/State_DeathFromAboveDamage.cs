@@ -26,7 +26,7 @@ namespace EvreRa
 			}
 
 			// The blow comes the way the attacker faces, as its knockback does.
-			Vector3 direction = attacker.GetFacing(0);
+			Vector3 direction = attacker.GetFacing(Mech.NumberFacings.eForward);
 
 			int left = damage;
 			while (left > 0 && !target.Dead)

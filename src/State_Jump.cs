@@ -240,7 +240,7 @@ namespace EvreRa
 			// Knockback applies to any living target, even when the attack failed.
 			if (target.Dead == false)
 			{
-				Vector3 pos = Map.GetKnockbackLocation(target, Info.Obj.GetFacing(0));
+				Vector3 pos = Map.GetKnockbackLocation(target, Info.Obj.GetFacing(Mech.NumberFacings.eForward));
 
 				target.AI.PushState(new State_Knockback(target, pos));
 
