@@ -558,24 +558,24 @@ namespace EvreRa
             thisMech.WeaponHeat = 0;
 
             {
-                float temp = thisMech.Heat;
+                float projectedHeat = thisMech.Heat;
                 // Starts from current heat plus the estimated heat for this turn, so weapons are
                 // added only while the total stays under MaxPossibleHeat.
-                temp += thisMech.EstimateHeat( false );
+                projectedHeat += thisMech.EstimateHeat( false );
                 foreach ( OrderedWeapon bestWeapon in orderedWeapons )
                 {
-                    bool fire = ( temp + bestWeapon.weapon.Heat ) < thisMech.MaxPossibleHeat;
+                    bool fire = ( projectedHeat + bestWeapon.weapon.Heat ) < thisMech.MaxPossibleHeat;
                     // A shot scoring 4 or less may still fire with up to 10 heat over the limit.
-                    // With MaxPossibleHeat 30 and temp 33, a weapon of heat 5 (38 < 40) fires.
+                    // With MaxPossibleHeat 30 and projectedHeat 33, a weapon of heat 5 (38 < 40) fires.
                     if ( fire == false && bestWeapon.score <= 4 )
                     {
-                        fire = ( temp + bestWeapon.weapon.Heat ) < ( thisMech.MaxPossibleHeat + 10 );
+                        fire = ( projectedHeat + bestWeapon.weapon.Heat ) < ( thisMech.MaxPossibleHeat + 10 );
                     }
 
                     if ( fire == true )
                     {
                         activeWeapons.Add( bestWeapon.weapon );
-                        temp += bestWeapon.weapon.Heat;
+                        projectedHeat += bestWeapon.weapon.Heat;
                         thisMech.WeaponHeat += bestWeapon.weapon.Heat;
                     }
                 }
