@@ -83,12 +83,12 @@ namespace EvreRa
 				// Check water tiles.
 				if (e.HasType(Map.Element.EType.eWater))
 				{
-					Vector3 prevDest = e.position;
+					Vector3 tileCentre = e.position;
 					Dest.Y = 0;
-					Vector3 left = Dest;
-					left.Subtract(prevDest);
+					Vector3 fromCentre = Dest;
+					fromCentre.Subtract(tileCentre);
 
-					float len = left.Length();
+					float len = fromCentre.Length();
 					// Within 0.5 of a water tile's centre, the mech sinks by up to half its target
 					// height. For example, s.Y 8 and len 0.25 give Y = -4 × 0.5 = -2.
 					if (len <= 0.5f)
@@ -134,9 +134,9 @@ namespace EvreRa
 			Info.Obj.AI.Moving = true;
 			if (Info.Time == 0) return EState.eContinue;
 
-			Vector3 dest = Info.Obj.Position;
+			Vector3 current = Info.Obj.Position;
 
-			if (dest.X != Destination.X || dest.Z != Destination.Z)
+			if (current.X != Destination.X || current.Z != Destination.Z)
 			{
 				Vector3 step = new Vector3();
 				float left = Speed * Info.Time;
