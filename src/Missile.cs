@@ -32,7 +32,7 @@ namespace EvreRa {
 
         protected Missile.Template missileTemplate = null;
         
-        private Dot dotID = null;
+        private Dot missileDot = null;
         private int firer = -1;
         protected Trail trail = null;
         private int lightID = -1;
@@ -76,12 +76,12 @@ namespace EvreRa {
                 lightID = Lighting.instance.AddLight(Position, light.size, light.time, att, light.color);
             }
             if (missileTemplate.dot != null && Dots.CanAddDot()) {
-                dotID = new Dot();
-                dotID.position = Position;
-                dotID.size = missileTemplate.dot.size;
-                dotID.originalColor = missileTemplate.dot.colour;
-                dotID.life = 1.0f;
-                Dots.dots.Add(dotID);
+                missileDot = new Dot();
+                missileDot.position = Position;
+                missileDot.size = missileTemplate.dot.size;
+                missileDot.originalColor = missileTemplate.dot.colour;
+                missileDot.life = 1.0f;
+                Dots.dots.Add(missileDot);
             }
         }
 
@@ -342,27 +342,27 @@ namespace EvreRa {
             if (lightID >= 0)
                 Lighting.instance.UpdateLight(lightID, Position);
 
-            if (dotID != null) {
-                dotID.position = Position;
-                dotID.life = dotLife;
+            if (missileDot != null) {
+                missileDot.position = Position;
+                missileDot.life = dotLife;
                 if (distanceTravelled > maxDistance) {
                     // Past maxDistance the dot flickers out with a chance rising linearly, e.g. at
                     // 1.5 times maxDistance it hides half the time.
                     float overshoot = (distanceTravelled - maxDistance) / maxDistance;
                     if (Rand.FluffFloat() < overshoot) {
-                        dotID.size = 0.0f;
+                        missileDot.size = 0.0f;
                     } else {
-                        dotID.size = missileTemplate.dot.size;
+                        missileDot.size = missileTemplate.dot.size;
                     }
                 }
             }
         }
 
         public void killYourself() {
-            if (dotID != null) {
-                dotID.position = Position;
-                dotID.life = 0.0f;
-                dotID = null;
+            if (missileDot != null) {
+                missileDot.position = Position;
+                missileDot.life = 0.0f;
+                missileDot = null;
             }
             Dead = true;
         }
