@@ -1592,10 +1592,11 @@ namespace EvreRa
 		}
 
 		/// <summary>
-		/// The water prefix replaces any table override. An angle below 0.5 picks left or right
-		/// from the sign of the cross product, and anything else is front.
+		/// The water prefix replaces any table override. facingDot is the absolute dot product of
+		/// the facing and the hit direction, not an angle. Below 0.5 it picks left or right from
+		/// the sign of the cross product, and anything else is front.
 		/// </summary>
-		public string getSide(float angle, Vector3 facing, Vector3 direction, string tableOverride)
+		public string getSide(float facingDot, Vector3 facing, Vector3 direction, string tableOverride)
 		{
 			string side = "";			
 			if (standingInWater())
@@ -1607,7 +1608,7 @@ namespace EvreRa
 				side = tableOverride;
 			}
 			
-			if (angle < 0.5f)
+			if (facingDot < 0.5f)
 			{
 				Vector3 perp = Vector3.Cross(facing, new Vector3(0, 1, 0));
 				float value = Vector3.Dot(direction, perp);
