@@ -128,8 +128,7 @@ namespace EvreRa
 
 			if(key == System.Windows.Forms.Keys.Home)
 			{
-				MapLoader Load= new MapLoader();
-				Load.Load("Data/Screens/TargetUI.xml");
+				new MapLoader().Load("Data/Screens/TargetUI.xml");
 			}
 			else if(!((bool)keyDown[Pos]))
 			{

@@ -1051,8 +1051,7 @@ namespace EvreRa
 			}
 			else if (key == Keys.Home)
 			{
-				MapLoader loader = new MapLoader();
-				loader.Load("Data/Screens/GameSetupUI.xml");
+				new MapLoader().Load("Data/Screens/GameSetupUI.xml");
 			}
 			return false;
 		}

@@ -40,8 +40,7 @@ namespace EvreRa
 		{
 			// Constructing this scene immediately parses the file list, so creating it has side
 			// effects beyond the GUI.
-			MapLoader x = new MapLoader();
-			x.Load("Data/Files.xml");
+			new MapLoader().Load("Data/Files.xml");
 		}
 
 		public static ArrayList TextureList
