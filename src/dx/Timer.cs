@@ -64,8 +64,7 @@ namespace dx
 			long now;
 
 			QueryPerformanceCounter(out now);
-			double t = (now - start);
-			return t;
+			return now - start;
 		}
 
 		/// <summary>
