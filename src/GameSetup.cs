@@ -62,9 +62,9 @@ namespace EvreRa
 		}
 		private class MechSelect : Gui.GuiCallback
 		{
-			public MechSelect(int c1)
+			public MechSelect(int slot)
 			{
-				index = c1;
+				index = slot;
 			}
 			public override void Toggle()
 			{
@@ -75,9 +75,9 @@ namespace EvreRa
 		}
 		private class TonsSelect : Gui.GuiCallback
 		{
-			public TonsSelect(int c1)
+			public TonsSelect(int tonnage)
 			{
-				tons = c1;
+				tons = tonnage;
 			}
 			public override void Toggle()
 			{
@@ -769,15 +769,15 @@ namespace EvreRa
 				Network.instance.Send(packet);
 			}
 		}
-		public void Remove(int c1)
+		public void Remove(int index)
 		{
 			if (waitingForGameStart)
 				return;
-			if (c1 < selectedMechs.Count)
+			if (index < selectedMechs.Count)
 			{
 				Gui.PlaySound(Gui.ESounds.eClick);
-				currentTons -= (int)((MechHolder)selectedMechs[c1]).template.weight;
-				selectedMechs.RemoveAt(c1);
+				currentTons -= (int)((MechHolder)selectedMechs[index]).template.weight;
+				selectedMechs.RemoveAt(index);
 			}
 		}
 		private void startGame()

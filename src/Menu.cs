@@ -54,8 +54,8 @@ namespace EvreRa {
         public int Index { get { return index; } set { index = value; } }
         public string CurrentString { get { return currentString; } }
 
-        public string Name(int c1) { return ((MenuItem)menuItems[c1]).name; }
-        public string Description(int c1) { return ((MenuItem)menuItems[c1]).description; }
+        public string Name(int i) { return ((MenuItem)menuItems[i]).name; }
+        public string Description(int i) { return ((MenuItem)menuItems[i]).description; }
 
         /// <summary>
         /// Rows are hit-tested by Y only; each item occupies ysize below the previous.
