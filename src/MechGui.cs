@@ -1008,10 +1008,10 @@ namespace EvreRa
 
 				// clear old panes
 				Mech mech = (Mech)Target;
-				// The casts compare references, so the home clan test only passes for the very
+				// Clans are compared by reference, so the home clan test only passes for the very
 				// same clan object. In a multiplayer game every mech counts as friendly and gets
 				// its movement or weapon controls.
-				bool friendly = ((object)mech.Clan == (object)Scenario.instance.HomeClan) || (Scenario.instance.GameType == Scenario.EGameType.eMultiPlayer);
+				bool friendly = (mech.Clan == Scenario.instance.HomeClan) || (Scenario.instance.GameType == Scenario.EGameType.eMultiPlayer);
 				// The armour and structure panes created in the constructor sit at indices 0 and 1
 				// and are kept; every pane added during the previous frame is discarded so each
 				// frame rebuilds the overlay from scratch. Calling this with fewer than two panes
