@@ -486,12 +486,12 @@ namespace EvreRa
 		private void RenderDamage(Device device, Mech mech)
 		{
 			// calculate screen position
-			Matrix mu = Camera.MainCamera.CurrentView;
-			mu *= device.Transform.Projection;
+			Matrix viewProjection = Camera.MainCamera.CurrentView;
+			viewProjection *= device.Transform.Projection;
 
 			// The target is projected to clip space and mapped to pixels, with Y flipped because
 			// screen Y grows downward. The resulting pos is then offset by 20 pixels.
-			Vector3 pos = Vector3.TransformCoordinate(Target.Position, mu);
+			Vector3 pos = Vector3.TransformCoordinate(Target.Position, viewProjection);
 			pos.X += 1.0f;
 			pos.X /= 2;
 			pos.X *= device.Viewport.Width;
@@ -906,9 +906,9 @@ namespace EvreRa
 			// With localHeatTime running from 1 down to 0, this eases from localHeat to
 			// destinationHeat along a quarter sine wave. At time 0.5 the factor is sin(pi/4),
 			// about 0.71 of the way there.
-			float sintheta = 1.0f - (this.localHeatTime/1.0f);
+			float progress = 1.0f - (this.localHeatTime/1.0f);
 			float deltaHeat = this.destinationHeat - this.localHeat;
-			return (this.localHeat + deltaHeat * (float) System.Math.Sin(sintheta * (float) System.Math.PI * 0.5f));
+			return (this.localHeat + deltaHeat * (float) System.Math.Sin(progress * (float) System.Math.PI * 0.5f));
 		}
 
 		private void renderHeat(Device device, Mech mech)
