@@ -517,7 +517,7 @@ namespace EvreRa
 			//Selection will be the Object selected if one exists
 			Object SelectedObject=null;
 
-      Object Mech = Objects.instance.GetSelectedMech();
+      Object selectedMech = Objects.instance.GetSelectedMech();
 
 			
 			clearAllPickedObjects();
@@ -532,17 +532,17 @@ namespace EvreRa
 				foreach ( Object obj in Objects.instance.ObjectList )
 				{
 					// Objects in the selected mech's own clan cannot be picked.
-					if(Mech==null || Mech.Clan!=obj.Clan)
+					if(selectedMech==null || selectedMech.Clan!=obj.Clan)
 					{
-						bool continu=false;
+						bool selectable=false;
 						foreach(Object.EType type in Objects.instance.SelectionType)
 						{
 							if(obj.HasType(type))
 							{
-								continu=true; break;
+								selectable=true; break;
 							}
 						}
-						if(continu)
+						if(selectable)
 						{
 							if(obj.Intersects(rayPosition, rayDirection, ref SelectedObject))
 							{
