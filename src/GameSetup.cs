@@ -817,11 +817,11 @@ namespace EvreRa
 		{
 			Network.Packet packet = new Network.Packet(Network.Packet.EMessage.eTeam);
 			// write my info
-			ArrayList arl = Scenario.instance.Player2Choice;
+			ArrayList ownChoice = Scenario.instance.Player2Choice;
 			if (Online.instance.GameType == Online.EType.eHost)
-				arl = Scenario.instance.Player1Choice;
-			packet.addInt(arl.Count);
-			foreach (Mech.MechTemplate temp in arl)
+				ownChoice = Scenario.instance.Player1Choice;
+			packet.addInt(ownChoice.Count);
+			foreach (Mech.MechTemplate temp in ownChoice)
 				packet.addString(temp.name);
 			packet.addInt(getPlayerIndex()+colorIndex); // playerindex
 			Network.instance.Send(packet);
