@@ -387,7 +387,6 @@ namespace EvreRa
 			if (!Online.instance.ShouldProcess() ||
 				Online.instance.ActivelyHosting())
 			{
-				// only save options on single player or host
 				Options.instance.Tons = maxTons;
 				Options.instance.RandomPilots = randomPilots;
 				Options.instance.WorldType = worldType;

@@ -25,7 +25,6 @@ namespace EvreRa
 		/// </summary>
 		static public void InitScenes()
 		{
-			// Initialise all scenes
 			TheApp = new App();
 			// The order of this list is the order in which scenes are iterated. App and Loading
 			// are created here, while the others are existing singletons.
