@@ -438,8 +438,7 @@ namespace EvreRa
 			int playerIndex = getPlayerIndex();
 			for (int i = 0;i < 4;i++)
 			{
-				string tempUI = "col"+(i+1)+"pane";
-				Gui.Pane colorPane = gui.CreatePane(tempUI);
+				Gui.Pane colorPane = gui.CreatePane("col"+(i+1)+"pane");
 				colorPane.SetColour(Scenario.instance.getPlayerColor(playerIndex).Diffuse.ToArgb());
 				colorPane.target = new ColorSelect(i);
 				if (i == colorIndex)
