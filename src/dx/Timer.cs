@@ -42,10 +42,10 @@ namespace dx
 
 		static public void Init()
 		{
-			long me;
+			long frequency;
 
-			QueryPerformanceFrequency(out me);
-			freq = me;
+			QueryPerformanceFrequency(out frequency);
+			freq = frequency;
 		}
 
 		static public void ResetSmoothing()
