@@ -303,7 +303,7 @@ namespace EvreRa
 
 				pos=element.position;
 				this.selectionSquare.position=pos;
-				selectionSquare.position.Y+=(float)RenderUtils.instance.BiasOffsets[1];
+				selectionSquare.position.Y+=(float)RenderUtils.instance.BiasOffsets[(int)RenderUtils.ERenderBias.eMove];
 				cachedIntersect=pos;
 
 				// Reset before the checks so a stale valid flag from an earlier pick is never left

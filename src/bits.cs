@@ -210,7 +210,7 @@ namespace EvreRa
 					Microsoft.DirectX.Vector3		shadowPos = bit.position;
 					// Shadow sits on the recorded ground height plus a small bias to stay above
 					// the terrain surface.
-					shadowPos.Y = bit.mapHeight + (float)RenderUtils.instance.BiasOffsets[3];
+					shadowPos.Y = bit.mapHeight + (float)RenderUtils.instance.BiasOffsets[(int)RenderUtils.ERenderBias.eShadow];
 
 					device.Transform.World = Microsoft.DirectX.Matrix.Scaling( bit.scale * 2.5f );
 					device.Transform.World *= Microsoft.DirectX.Matrix.Translation( shadowPos );
