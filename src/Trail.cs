@@ -175,8 +175,8 @@ namespace EvreRa
 			{			
 				CustomVertex.PositionColored[] data = (CustomVertex.PositionColored[]) vertexBuffer.Lock(0, LockFlags.None);
 
-				Color timewasted = color;
-				Color neat =  Color.DarkGray;
+				Color trailColour = color;
+				Color fadeColour =  Color.DarkGray;
 
 				// If Life was never set, maxLife is 0 and t becomes NaN.
 				float t = life / maxLife;
@@ -188,8 +188,8 @@ namespace EvreRa
 
 				for(int i=0; i<positions.Count; i++)
 				{
-					Vector3 theach = (Vector3)positions[i];
-					data[i].X = theach.X;
+					Vector3 point = (Vector3)positions[i];
+					data[i].X = point.X;
 
 					if(ground)
 					{
@@ -197,10 +197,10 @@ namespace EvreRa
 					}
 					else
 					{
-						data[i].Y = theach.Y;
+						data[i].Y = point.Y;
 					}
 
-					data[i].Z = theach.Z;
+					data[i].Z = point.Z;
 
 					// The position value runs from 1 at the oldest point down to 0 at the newest,
 					// so pos2 makes the newest point the most opaque.
@@ -213,7 +213,7 @@ namespace EvreRa
 					}
 					else
 					{
-						Color col = Color.FromArgb( (int)(t * 60 * pos2), ColorOperator.Lerp(timewasted, neat, position) );
+						Color col = Color.FromArgb( (int)(t * 60 * pos2), ColorOperator.Lerp(trailColour, fadeColour, position) );
 						data[i].Color = col.ToArgb();
 					}
 						position -= decrement;
