@@ -509,13 +509,12 @@ namespace EvreRa
 
 			// Rebuilds an up vector square to the view so the listener orientation passed to audio
 			// stays orthogonal.
-			Microsoft.DirectX.Vector3 righttvector =  Microsoft.DirectX.Vector3.Cross(lookatvector, new Microsoft.DirectX.Vector3( 0, 1, 0 ) );
-			Microsoft.DirectX.Vector3 UpVector = Microsoft.DirectX.Vector3.Cross(righttvector, lookatvector);
+			Microsoft.DirectX.Vector3 rightVector =  Microsoft.DirectX.Vector3.Cross(lookatvector, new Microsoft.DirectX.Vector3( 0, 1, 0 ) );
+			Microsoft.DirectX.Vector3 UpVector = Microsoft.DirectX.Vector3.Cross(rightVector, lookatvector);
 
 			currentView =  Microsoft.DirectX.Matrix.LookAtLH( position, lookAtPosition, UpVector );
 
-			Microsoft.DirectX.Vector3		dir = lookatvector;
-			Audio.SetTransform( position, dir, UpVector );
+			Audio.SetTransform( position, lookatvector, UpVector );
 		}
 
         public Microsoft.DirectX.Matrix CurrentView
