@@ -185,7 +185,7 @@ namespace EvreRa {
                     // amount is a fraction of vertices kept, e.g. 0.25 of a 2000-vertex mesh
                     // simplifies to 500.
                     howmuch = (int)(mesh.NumberVertices * s.amount);
-                    s.mesh = Mesh.Simplify(mesh, g, (GraphicsStream)null, (int)howmuch, MeshFlags.SimplifyVertex);
+                    s.mesh = Mesh.Simplify(mesh, g, (GraphicsStream)null, howmuch, MeshFlags.SimplifyVertex);
                 }
             }
 
@@ -195,7 +195,7 @@ namespace EvreRa {
                 GraphicsStream vData = vB.Lock(0, 0, LockFlags.NoSystemLock);
                 {
                     Vector3 mn, mx;
-                    Geometry.ComputeBoundingBox(vData, (int)mesh.NumberVertices, mesh.VertexFormat,
+                    Geometry.ComputeBoundingBox(vData, mesh.NumberVertices, mesh.VertexFormat,
                         out mn, out mx);
 
                     instance.mesh = mesh;

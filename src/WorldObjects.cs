@@ -192,7 +192,7 @@ namespace EvreRa
 			Color light=Color.FromArgb(Math.Min(255,(int)(colour.R*brightness)),
 				Math.Min(255,(int)(colour.G*brightness)),
 				Math.Min(255,(int)(colour.B*brightness)));
-			Color dark=Color.FromArgb((int)(light.R*100/255),(int)(light.G*100/255),(int)(light.B*100/255));
+			Color dark=Color.FromArgb(light.R*100/255,light.G*100/255,light.B*100/255);
 
 			Material material=new Material();
 			material.Diffuse=light;
