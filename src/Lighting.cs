@@ -242,10 +242,6 @@ namespace EvreRa
             int count=1;
             foreach(Element e in elements)
             {
-                Vector3 dist=e.Position;
-                dist-=eyePosition;
-                dist.Y=0f;
-
                 Color color=e.Colour;
                 if (e.Time>0)
                 {
