@@ -79,20 +79,20 @@ namespace EvreRa
                 temp -= this.position;
 
                 float camDist = temp.Length();
-                float camDistSqrOffset = 25.0f;
+                float camDistOffset = 25.0f;
 
                 maxLife = life;
                 // Within 25 units a dot keeps its full life. Beyond that, life shrinks linearly to
                 // zero at 50 units. At 35 units, camDist = (35-25)/25 = 0.4, so life is scaled by
                 // 0.6.
-                if (camDist > camDistSqrOffset)
+                if (camDist > camDistOffset)
                 {
-                    camDist -= camDistSqrOffset;
-                    if (camDist > camDistSqrOffset)
+                    camDist -= camDistOffset;
+                    if (camDist > camDistOffset)
                     {
-                        camDist = camDistSqrOffset;
+                        camDist = camDistOffset;
                     }
-                    camDist = camDist / camDistSqrOffset;
+                    camDist = camDist / camDistOffset;
 
                     life = life * (1.0f - camDist);
                     invisible = (camDist == 1);
