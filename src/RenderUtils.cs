@@ -119,10 +119,9 @@ namespace EvreRa
 				B = System.Math.Min ((360.0f - a) / 60.0f, 1.0f);
 			}
 			brightness = 255.0f;
-			Color col = Color.FromArgb( (int)((1.0f - maxBrightness + maxBrightness * R) * brightness),
+			return Color.FromArgb( (int)((1.0f - maxBrightness + maxBrightness * R) * brightness),
 				(int)((1.0f - maxBrightness + maxBrightness * G) * brightness),
 				(int)((1.0f - maxBrightness + maxBrightness * B) * brightness) );
-			return col;
 		}
 
 		/// <summary>
