@@ -14,6 +14,6 @@ namespace EvreRa
     /// <summary>
     /// Unscaled frame time, kept while Time is altered for replay skipping.
     /// </summary>
-    public float originalTime; // for replay skipping
+    public float originalTime;
   };
 }
