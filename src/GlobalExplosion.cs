@@ -23,9 +23,9 @@ namespace EvreRa
         /// <summary>
         /// Indexed by ESize; eMax counts the sizes and is never a valid index.
         /// </summary>
-        private string[] names=new string[3];
-        private Sound[] sounds = new Sound[3];
-        private Lighting.Light[] lights=new Lighting.Light[3];
+        private string[] names=new string[(int)ESize.eMax];
+        private Sound[] sounds = new Sound[(int)ESize.eMax];
+        private Lighting.Light[] lights=new Lighting.Light[(int)ESize.eMax];
 
         public GlobalExplosion()
         {

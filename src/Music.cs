@@ -16,7 +16,7 @@ namespace EvreRa
 
 		private Sound sound = null;
 
-		private static GuiMusic[]	guiMusic = new GuiMusic[3];
+		private static GuiMusic[]	guiMusic = new GuiMusic[(int)EType.eMax];
 		
 		static ArrayList	ambientMusic = new ArrayList(1);
 		static ArrayList	actionMusic = new ArrayList(1);
