@@ -1137,7 +1137,7 @@ namespace EvreRa
 			}
 			// The root element is examined, so an XML declaration or comment ahead of it is passed
 			// over.
-			XmlNode node = ((XmlDocument)doc).DocumentElement;
+			XmlNode node = doc.DocumentElement;
 
 			String name = node.Name;
 			// Every data file shares the single "Map" root; the child element names alone decide
