@@ -485,28 +485,28 @@ namespace EvreRa
 		}
 
 		void LoadMesh(XmlNode obj, bool skeleton) {
-			Meshes.Instance node = new Meshes.Instance();
-			node.isSkeleton = skeleton;
+			Meshes.Instance mesh = new Meshes.Instance();
+			mesh.isSkeleton = skeleton;
 			foreach(XmlNode child in obj.ChildNodes) {
 				if( child.Name == "Name" ) {
-					node.name = child.Attributes[ 0 ].InnerText;
+					mesh.name = child.Attributes[ 0 ].InnerText;
 				}
 				else if( child.Name == "Path" ) {
-					node.path = child.Attributes[ 0 ].InnerText;
+					mesh.path = child.Attributes[ 0 ].InnerText;
 				}
 				else if( child.Name == "Scale" ) {
-					node.scale = LoadVector( child.Attributes[ 0 ] );
+					mesh.scale = LoadVector( child.Attributes[ 0 ] );
 				}
 				else if( child.Name == "Distance" ) {
 					Meshes.Simple simple = new Meshes.Simple();
 					simple.dist = LoadFloat( child.Attributes[ 0 ] );
 					simple.amount = LoadFloat( child.Attributes[ 1 ] );
-					node.simples.Add( simple );
+					mesh.simples.Add( simple );
 				}
 			}
 
-			Debug.instance.AddLog( "- loaded mesh " + node.name );
-			Meshes.AddInstance( node );
+			Debug.instance.AddLog( "- loaded mesh " + mesh.name );
+			Meshes.AddInstance( mesh );
 		}
 
 		void LoadProjectile(XmlNode obj) {
