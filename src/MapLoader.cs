@@ -577,14 +577,14 @@ namespace EvreRa
 			String[] parts = line.Split( ',' );
 
 			int z = 0;
-			foreach(String i in parts) {
+			foreach(String part in parts) {
 				Map.Element el = Map.GetAt( z, x );
 				// Entries that fall outside the current map size give null and are skipped, but z
 				// still advances so the following columns stay aligned.
 				if( el != null ) {
 					int val = 0;
-					if( i != "." ) {
-						val = int.Parse( i );
+					if( part != "." ) {
+						val = int.Parse( part );
 					}
 					// AddType is cumulative, so loading the same row twice adds the types again
 					// instead of replacing them.
