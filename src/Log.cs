@@ -200,15 +200,15 @@ namespace EvreRa
 				}
 				else
 				{
-					Mech b = (Mech)o;
+					Mech mech = (Mech)o;
 					if (random)
 					{
-						b.forceRandomFall();
+						mech.forceRandomFall();
 					}
 					else
 					{
-						b.AI.TheFaller.Angle = Vector3.Cross(new Vector3(0.0f, 1.0f, 0.0f), direction);
-						b.forceFall();
+						mech.AI.TheFaller.Angle = Vector3.Cross(new Vector3(0.0f, 1.0f, 0.0f), direction);
+						mech.forceFall();
 					}
 				}
 				base.Process();
