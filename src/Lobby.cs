@@ -38,9 +38,9 @@ namespace EvreRa
 		{
 			private int	index = -1;
 
-			public SelectGame(int c1)
+			public SelectGame(int gameIndex)
 			{
-				index = c1;
+				index = gameIndex;
 			}
 			public override void Toggle()
 			{
