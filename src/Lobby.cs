@@ -224,8 +224,8 @@ namespace EvreRa
 		private void RenderEditBox(string txt, string paneName, string textName, Gui.GuiCallback callback, bool on)
 		{
 			string text = "> "+txt;
-			Gui.Pane gamenameback = gui.CreatePane(paneName);
-			gamenameback.target = callback;
+			Gui.Pane editBack = gui.CreatePane(paneName);
+			editBack.target = callback;
 			if (on)
 			{
 				if (blinker.blinkOn)
@@ -234,8 +234,8 @@ namespace EvreRa
 				}
 			}
 
-			Gui.ScreenTemplate.Text gamenametext = gui.GetText(textName);
-			GraphicsFont.instance.DrawTextScaled(gui.ToFont(gamenametext.position.X), gui.ToFont(gamenametext.position.Y), 0.0f, gamenametext.size.X, gamenametext.size.Y, gamenametext.colour, text);
+			Gui.ScreenTemplate.Text editText = gui.GetText(textName);
+			GraphicsFont.instance.DrawTextScaled(gui.ToFont(editText.position.X), gui.ToFont(editText.position.Y), 0.0f, editText.size.X, editText.size.Y, editText.colour, text);
 		}
 		
 		/// <summary>
