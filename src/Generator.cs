@@ -970,11 +970,11 @@ namespace EvreRa {
 			Microsoft.DirectX.Vector3 D = To;
 			D -= From;
 
-			Object lls = World.instance;
-			if (lls.Collides && lls.Intersects(From, D, ref it)) {
-				if (lls.CollisionCallback(Owner) || (Owner != null && Owner.CollisionCallback(lls))) {
+			Object world = World.instance;
+			if (world.Collides && world.Intersects(From, D, ref it)) {
+				if (world.CollisionCallback(Owner) || (Owner != null && Owner.CollisionCallback(world))) {
 					HitPos = it.HitPos;
-					HitObject = lls;
+					HitObject = world;
 					return false;
 				}
 			}
