@@ -603,8 +603,7 @@ namespace EvreRa {
 			return false;
 		}
 		public bool isLocalIP(string ip) {
-			string mip = MachineIPAddress();
-			return mip == ip;
+			return MachineIPAddress() == ip;
 		}
 		//returns true if the machine is using a router
 		public bool hasRouter() {
