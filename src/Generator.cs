@@ -302,7 +302,6 @@ namespace EvreRa {
 			}
 		}
 		private void connection_SessionTerminated(object sender, Microsoft.DirectX.DirectPlay.SessionTerminatedEventArgs e) {
-			// close the connection
 			Network.Packet packet = new Network.Packet(Packet.EMessage.eSessionTerminated);
 			lock (Online.instance) {
 				newPackets.Add(packet);
