@@ -42,9 +42,7 @@ namespace EvreRa
 			Music.StopMusic(Music.EType.eAction);
 			Music.StopMusic(Music.EType.eAmbient);
 			Online.instance.QuitGame();
-			{
-				Scene.SetActiveScene(Scene.TheApp, FrontEnd.instance);
-			}
+			Scene.SetActiveScene(Scene.TheApp, FrontEnd.instance);
 		}
 	}
 }
