@@ -25,7 +25,6 @@ namespace EvreRa
 		public override void Init()
 		{
 			base.Init();
-			// Active is set after base.Init.
 			Active = true;
 
 			titleText = "timeouttext";
