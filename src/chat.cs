@@ -125,8 +125,8 @@ namespace EvreRa
 				// Panes are rebuilt every frame, so the edit-box callback must be reattached each
 				// time.
 				gui.RemoveAllPanes();
-				Gui.Pane pane = gui.CreatePane("textback");
-				pane = gui.CreatePane("editback");
+				gui.CreatePane("textback");
+				Gui.Pane pane = gui.CreatePane("editback");
 				pane.target = editText;
 
 				string text = currentChat;
