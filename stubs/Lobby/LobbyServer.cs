@@ -1,4 +1,4 @@
-// Stand-in for the game's lobby web service (the four .php pages that src/Generator.cs asks for): an in-memory HTTP server on 127.0.0.1 that the game reaches as its http_proxy; it keeps one hosted game per ip (WriteOnlineGame/DeleteOnlineGames/ReadOnlineGames) and tells callers their ip (ip.php).
+// Stand-in for the game's lobby web service (the four .php pages that src/Network.cs asks for): an in-memory HTTP server on 127.0.0.1 that the game reaches as its http_proxy; it keeps one hosted game per ip (WriteOnlineGame/DeleteOnlineGames/ReadOnlineGames) and tells callers their ip (ip.php).
 using System;
 using System.Collections;
 using System.IO;
