@@ -397,8 +397,7 @@ namespace EvreRa
 			// Home reloads the screen layouts from disk without leaving the lobby.
 			if (key == System.Windows.Forms.Keys.Home)
 			{
-				MapLoader x = new MapLoader();
-				x.Load("Data/Screens.xml");
+				new MapLoader().Load("Data/Screens.xml");
 				return true;
 			}
 			if (editingGameName || editingPlayerName)
