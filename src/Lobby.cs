@@ -248,9 +248,9 @@ namespace EvreRa
 			{
 				return false;
 			}
-			foreach (AvailableGame i in invalidGames)
+			foreach (AvailableGame invalid in invalidGames)
 			{
-				if (i.name == game.name && i.ip == game.ip)
+				if (invalid.name == game.name && invalid.ip == game.ip)
 				{
 					return false;
 				}
