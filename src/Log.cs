@@ -99,9 +99,9 @@ namespace EvreRa
 							w.publicfire(info);
 							// Objects the weapon spawned are moved into the live list straight
 							// away, so later items in the same pass can find them.
-							foreach (Object b in Objects.instance.ObjectNewList)
+							foreach (Object spawned in Objects.instance.ObjectNewList)
 							{
-								Objects.instance.ObjectList.Add(b);
+								Objects.instance.ObjectList.Add(spawned);
 							}
 							Objects.instance.ObjectNewList.Clear();
 							break;
