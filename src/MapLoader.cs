@@ -826,10 +826,9 @@ namespace EvreRa
 				if( nodes.Name == "Hits" ) {
 					Rules.MissileHits mHit = new EvreRa.Rules.MissileHits();
 					mHit.missileCount = LoadInt( nodes.Attributes[ 0 ] );
-					char[] c = {','};
 					// Attribute 1 is a comma list of hit counts for this missile count; an empty
 					// entry, such as one left by a trailing comma, makes int.Parse throw.
-					String[] hits = nodes.Attributes[1].InnerText.Split(c);
+					String[] hits = nodes.Attributes[1].InnerText.Split(',');
 					foreach(String hit in hits) {
 						mHit.hits.Add( int.Parse( hit ) );
 					}
