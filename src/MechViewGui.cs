@@ -36,7 +36,7 @@ namespace EvreRa {
         float scale;
 
         float height;
-        int axis;
+        int pansToFrontShot;
 
         public override void Init(Device device)
         {
@@ -72,10 +72,10 @@ namespace EvreRa {
             angleOrigin = angleDest;
             distOrigin = distDest;
 
-            // Axis counts down the pans left before the fixed front view; reaching zero forces the
+            // This counts down the pans left before the fixed front view; reaching zero forces the
             // standard shot.
-            axis--;
-            if (axis <= 0)
+            pansToFrontShot--;
+            if (pansToFrontShot <= 0)
             {
                 // The standard shot faces the mech from the front, 0.4 of its height up and 1.5
                 // heights away.
@@ -84,7 +84,7 @@ namespace EvreRa {
                 distDest.Y = height * 0.4f;
                 distDest.Z = height + height * 0.5f;
                 // Up to two random pans follow before the standard shot comes round again.
-                axis = 1 + (int)(Rand.FluffFloat() * 3);
+                pansToFrontShot = 1 + (int)(Rand.FluffFloat() * 3);
             }
             else
             {
@@ -225,8 +225,8 @@ namespace EvreRa {
                 Vector3 trans = ((Mech)Target).GetUnTransformedTargetPosition();
 
                 height = trans.Y;
-                // Zero axis makes the first pan the standard front shot.
-                axis = 0;
+                // Zero makes the first pan the standard front shot.
+                pansToFrontShot = 0;
                 initPan();
                 // Origin is set equal to the destination so the first second shows a still front
                 // view with no sweep.
