@@ -1120,13 +1120,13 @@ namespace EvreRa
 				description);
 			if (mechDescription != "")
 			{
-				System.Drawing.SizeF info = GraphicsFont.instance.GetTextExtent(mechDescription);
+				System.Drawing.SizeF textExtent = GraphicsFont.instance.GetTextExtent(mechDescription);
 				// The text width is turned into a fraction of the viewport so half of it can be
 				// taken off the layout position and the name centred.
-				info.Width /= Info.device.Viewport.Width;
+				textExtent.Width /= Info.device.Viewport.Width;
 				text = gui.GetText("mechdesc");
 				GraphicsFont.instance.DrawTextScaled(
-					gui.ToFont(text.position.X-(info.Width/2.0f)),
+					gui.ToFont(text.position.X-(textExtent.Width/2.0f)),
 					gui.ToFont(text.position.Y),
 					0f,
 					text.size.X,
