@@ -291,8 +291,8 @@ namespace EvreRa
 				// turns comes from the facing and the pointer direction.
 				if (distFromHex<0.1f)
 				{
-					Vector3 otherway=currentMech.GetFacing(0);
-					float ang = (float)Math.Acos(Vector3.Dot(otherway,relative));
+					Vector3 facing=currentMech.GetFacing(Mech.NumberFacings.eForward);
+					float ang = (float)Math.Acos(Vector3.Dot(facing,relative));
 
 					// For example, an angle of 2.1 radians over 1.047 rounds to two turns.
 					destAngle = (int)Math.Round (ang/hexAngle);
