@@ -160,7 +160,6 @@ namespace EvreRa
 			Map.CachedDestination=Vector3.Empty;
 			CreateWorldObjects();
 
-			// Create a floodfill object
 			createMarker();
 		}
 
