@@ -714,7 +714,7 @@ namespace EvreRa
 			Microsoft.DirectX.Vector3		videoPos = localReplay.obj.GetUnTransformedTargetPosition();
 			float				mag = videoPos.Length();
 
-			Model				model = (Model)localReplay.obj.ModelList[2];
+			Model				model = (Model)localReplay.obj.ModelList[(int)Mech.EModelIndex.eTorso];
 			Microsoft.DirectX.Vector3		offset = Microsoft.DirectX.Vector3.TransformCoordinate( videoPos, model.World );
 
 			// Places the camera behind the unit's target point, away from the look-at, at five
