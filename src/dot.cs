@@ -2,7 +2,6 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using System.Collections;
 using System.Drawing;
-using Colour = Microsoft.DirectX.Direct3D.ColorOperator;
 
 namespace EvreRa
 {
@@ -104,7 +103,7 @@ namespace EvreRa
             }
             // The colour fades toward black as life runs out, and black adds nothing under
             // additive blending.
-            Color newColor = Colour.Lerp(Color.Black, originalColor, life / maxLife);
+            Color newColor = ColorOperator.Lerp(Color.Black, originalColor, life / maxLife);
             colour = newColor.ToArgb();
 
             life -= time;
