@@ -118,10 +118,7 @@ namespace EvreRa
             {
                 velocity = velocity + this.gravity;
             }
-            Vector3 offset = velocity;
-            offset = offset * time;
-
-            position += offset;
+            position += velocity * time;
 
             // Dots are dropped once they fall below the ground plane at Y = 0.
             if (position.Y < 0)
