@@ -72,12 +72,12 @@ namespace EvreRa
             if (maxLife == _uninit)
             {
                 //Do a camera distance calc to fade distant particles.
-                Vector3 temp = eye;
+                Vector3 toEye = eye;
                 // Only horizontal distance counts; height is ignored.
-                temp.Y = this.position.Y;
-                temp -= this.position;
+                toEye.Y = this.position.Y;
+                toEye -= this.position;
 
-                float camDist = temp.Length();
+                float camDist = toEye.Length();
                 float camDistOffset = 25.0f;
 
                 maxLife = life;
