@@ -33,23 +33,23 @@ namespace EvreRa
 		{
 			foreach (string name in frontEndMusic)
 			{
-				if (guiMusic[0] != null) guiMusic[0].music.Deinit();
-				guiMusic[0] = new GuiMusic();
-				guiMusic[0].music = new Music(name);
+				if (guiMusic[(int)EType.eTitle] != null) guiMusic[(int)EType.eTitle].music.Deinit();
+				guiMusic[(int)EType.eTitle] = new GuiMusic();
+				guiMusic[(int)EType.eTitle].music = new Music(name);
 			}
 			
 			foreach (string name in AmbientMusic)
 			{
-				if (guiMusic[1] != null) guiMusic[1].music.Deinit();
-				guiMusic[1] = new GuiMusic();
-				guiMusic[1].music = new Music(name);
+				if (guiMusic[(int)EType.eAmbient] != null) guiMusic[(int)EType.eAmbient].music.Deinit();
+				guiMusic[(int)EType.eAmbient] = new GuiMusic();
+				guiMusic[(int)EType.eAmbient].music = new Music(name);
 			}
 		
 			foreach (string name in ActionMusic)
 			{
-				if (guiMusic[2] != null) guiMusic[2].music.Deinit();
-				guiMusic[2] = new GuiMusic();
-				guiMusic[2].music = new Music(name);
+				if (guiMusic[(int)EType.eAction] != null) guiMusic[(int)EType.eAction].music.Deinit();
+				guiMusic[(int)EType.eAction] = new GuiMusic();
+				guiMusic[(int)EType.eAction].music = new Music(name);
 			}
 		}
 
