@@ -29,22 +29,22 @@ namespace EvreRa
 
         public GlobalExplosion()
         {
-            names[0]="Data/Audio/hit1.wav";
-            names[1]="Data/Audio/hit2.wav";
-            names[2]="Data/Audio/finalex2.wav";
+            names[(int)ESize.eSmall]="Data/Audio/hit1.wav";
+            names[(int)ESize.eMedium]="Data/Audio/hit2.wav";
+            names[(int)ESize.eLarge]="Data/Audio/finalex2.wav";
 
             // Small hits get no light, only sound.
-            lights[0]=null;
-            lights[1]=new Lighting.Light();
-            lights[2]=new Lighting.Light();
+            lights[(int)ESize.eSmall]=null;
+            lights[(int)ESize.eMedium]=new Lighting.Light();
+            lights[(int)ESize.eLarge]=new Lighting.Light();
 
-            lights[1].color=Color.Orange;
-            lights[1].size=0.5f;
-            lights[1].time=2.0f;
+            lights[(int)ESize.eMedium].color=Color.Orange;
+            lights[(int)ESize.eMedium].size=0.5f;
+            lights[(int)ESize.eMedium].time=2.0f;
 
-            lights[2].color=Color.Orange;
-            lights[2].size=1.0f;
-            lights[2].time=4.0f;
+            lights[(int)ESize.eLarge].color=Color.Orange;
+            lights[(int)ESize.eLarge].size=1.0f;
+            lights[(int)ESize.eLarge].time=4.0f;
         }
 
 
