@@ -152,9 +152,7 @@ namespace EvreRa
 
 					Vector3 destinationCell = Vector3.Empty;
 
-					int x2 = (int)destination.X;
-					int y2 = (int)destination.Z;
-					mech.calculatePath(x2, y2, ref destinationCell, ref lastcell);
+					mech.calculatePath((int)destination.X, (int)destination.Z, ref destinationCell, ref lastcell);
 					destination = destinationCell;
 
 					destination = Map.convertToHexagons(destination);
