@@ -114,8 +114,7 @@ namespace EvreRa
     {
       // The range [1, 6.9999) truncates to 1 through 6. Every roll consumes one draw from the
       // shared stream.
-      float f = Rand.Float(debug, 1.0f, 6.9999f);
-      return (int)f;
+      return (int)Rand.Float(debug, 1.0f, 6.9999f);
     }
     static public int Int2D6(string debug)
     {
