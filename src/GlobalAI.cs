@@ -178,12 +178,12 @@ namespace EvreRa
                             float dot=Vector3.Dot(facing,destToEnemy);
 
                             // got something
-                            Object thingHit=Objects.instance.GetTheTarget();
-                            if (thingHit!=null)
+                            Object scenarioTarget=Objects.instance.GetTheTarget();
+                            if (scenarioTarget!=null)
                             {
-                                if (thingHit!=mech && thingHit.Clan==mech.Clan)
+                                if (scenarioTarget!=mech && scenarioTarget.Clan==mech.Clan)
                                 {
-                                    if (thingHit.AI.WasAttackedBy(enemyobj.ID))
+                                    if (scenarioTarget.AI.WasAttackedBy(enemyobj.ID))
                                         score+=20;
                                 }
                             }
@@ -262,15 +262,15 @@ namespace EvreRa
 
             Map.Element element=Map.GetAt((int)e.Cell.X, (int)e.Cell.Z);
             e.Score+=element.LOSCost*destinationIsTreeCost;
-            Object thingHit=Objects.instance.GetTheTarget();
-            if (thingHit!=null)
+            Object scenarioTarget=Objects.instance.GetTheTarget();
+            if (scenarioTarget!=null)
             {
                 if (!mech.TheTarget)
                 {
                     Vector3 diff=Map.CachedDestination;
                     diff-=e.Cell;
 
-                    Vector3 norm=thingHit.Position;
+                    Vector3 norm=scenarioTarget.Position;
                     norm-=e.Cell;
 
                     // A negative dot means the cell and the shared target lie on opposite sides of
