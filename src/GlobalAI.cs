@@ -273,8 +273,8 @@ namespace EvreRa
                     Vector3 norm=scenarioTarget.Position;
                     norm-=e.Cell;
 
-                    // A negative dot means the cell and the shared target lie on opposite sides of
-                    // the cached destination.
+                    // A negative dot means that, seen from the cell, the cached destination and the
+                    // scenario target lie more than 90 degrees apart.
                     float dot=Vector3.Dot(diff,norm);
                     if (dot<0)
                     {
