@@ -583,8 +583,9 @@ namespace EvreRa
 			}
 		}
 		/// <summary>
-		/// Marks a mech for self-destruction when it has no target, no usable weapon and no jump
-		/// jets, and its Weight is above zero. The suicide flag is never cleared in this class.
+		/// Marks a mech for self-destruction when it is not the scenario target, has no usable
+		/// weapon and no jump jets, and its Weight is above zero. The suicide flag is never cleared
+		/// in this class.
 		/// </summary>
 		private void ContemplateSuicide(Object obj)
 		{

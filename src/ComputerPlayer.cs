@@ -11,8 +11,8 @@ namespace EvreRa
 		public override bool StandingUp(Mech mech)
 		{
 			// Only tries to stand if another point of heat stays below the maximum and the fall
-			// modifier plus piloting skill is under 12. Then it stands whenever the mech has a
-			// target, otherwise with a 75 percent chance.
+			// modifier plus piloting skill is under 12. Then it stands whenever the mech is the
+			// scenario target, otherwise with a 75 percent chance.
 			if (mech.AI.Fallen && mech.Heat + 1 < mech.MaxPossibleHeat && mech.FallModifier + mech.Pilot.PilotingSkill < 12)
 			{
 				if (mech.TheTarget || Rand.Float("tryingToStand") < 0.75F)
