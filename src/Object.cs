@@ -261,8 +261,7 @@ namespace EvreRa
             Model model = (Model)models[ modelIndex ];
             Matrix work = Matrix.RotationY( model.m_PreRotation.Y );
             // Rotates the +Z axis by the model's Y pre-rotation; an angle of 0 faces (0,0,1).
-            Vector3 dir = Vector3.TransformCoordinate( new Vector3( 0, 0, 1 ), work );
-            return dir;
+            return Vector3.TransformCoordinate( new Vector3( 0, 0, 1 ), work );
         }
 
 
@@ -271,8 +270,7 @@ namespace EvreRa
             Model model = (Model)models[modelIndex];
             Matrix work = Matrix.RotationY( model.m_PreRotation.Y );
             // Same as the facing, but from +X, giving the direction to the right.
-            Vector3 dir = Vector3.TransformCoordinate( new Vector3( 1, 0, 0 ), work );
-            return dir;
+            return Vector3.TransformCoordinate( new Vector3( 1, 0, 0 ), work );
         }
 
         /// <summary>
