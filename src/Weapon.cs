@@ -502,9 +502,9 @@ namespace EvreRa
 				// Firing happens only when the torso faces within about 11° of the target (cos >
 				// 0.98). The position of a placeholder mech is used when the target object is
 				// missing.
-				float angle = Vector3.Dot(relPos, forward);
+				float facingDot = Vector3.Dot(relPos, forward);
 
-				if(angle >0.98f)
+				if(facingDot >0.98f)
 				{
 					if(CurrentTime > template.timeout)
 					{
