@@ -225,11 +225,11 @@ namespace EvreRa {
 
                 // A negative dot means the missile has crossed to the far side of the target from
                 // where it started.
-                float distSO = Vector3.Dot(sForw, forw);
+                float sameSideDot = Vector3.Dot(sForw, forw);
 
                 // Impact counts within 0.2 units, on passing the target, or once steering has
                 // given up.
-                if (dist < 0.2f || distSO < 0.0f || continueStraight) {
+                if (dist < 0.2f || sameSideDot < 0.0f || continueStraight) {
                     float damage = getDamage();
 
                     if (!Log.instance.Active) {
