@@ -392,18 +392,18 @@ namespace EvreRa
 				{
 					Debug.instance.AddDesyncLog("ApplyDamage1 {0} {1} {2}\n", owner.ID, amount, armour);
 				}
-				float a = armour;
+				float armourBefore = armour;
 				armour -= amount;
 				// amount becomes the overflow past armour and may go negative; 5 damage on 8
 				// armour leaves 3 armour and amount -3, which skips the structure step.
-				amount -= (a);
+				amount -= armourBefore;
 				if (armour < 0.0f)
 				{
 					armour = 0.0f;
 				}
 				if (template.armorHitTexture != "" && owner == MechGui.instance.Target)
 				{
-					MechGui.instance.AddLocationHit(template.armorHitTexture, GetFlashTime(a - armour), true);
+					MechGui.instance.AddLocationHit(template.armorHitTexture, GetFlashTime(armourBefore - armour), true);
 				}
 			}
 			if (amount > 0.0f && structure > 0.0f)
@@ -412,10 +412,10 @@ namespace EvreRa
 				{
 					Debug.instance.AddDesyncLog("ApplyDamage2 {0} {1}\n", amount, structure);
 				}
-				float s = structure;
+				float structureBefore = structure;
 				structure -= amount;
 
-				amount -= (s);
+				amount -= structureBefore;
 				if (structure <= 0.0f)
 				{
 					structure = 0.0f;
@@ -427,7 +427,7 @@ namespace EvreRa
 				}
 				if (template.structureHitTexture != "" && owner == MechGui.instance.Target)
 				{
-					MechGui.instance.AddLocationHit(template.structureHitTexture, GetFlashTime(s - structure), false);
+					MechGui.instance.AddLocationHit(template.structureHitTexture, GetFlashTime(structureBefore - structure), false);
 				}
 			}
 			// LoseChunk fires only on the hit that takes structure from positive to zero, never
