@@ -339,9 +339,9 @@ namespace EvreRa
 			set { cachedDestination = value; }
 		}
 
-		public static int getMoveCost(int x, int y)
+		public static int getMoveCost(int x, int z)
 		{
-			Element e = GetAt(x, y);
+			Element e = GetAt(x, z);
 			if (e == null)
 				return 0;
 			else
