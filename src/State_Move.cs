@@ -201,10 +201,10 @@ namespace EvreRa
 					step *= percentageMoved;
 				}
 
-				Vector3 temp = (Vector3)Steps[CurrentStep];
-				temp += step;
+				Vector3 newPosition = (Vector3)Steps[CurrentStep];
+				newPosition += step;
 
-				Info.Obj.Position = getPositionOfTerrain(Info.Obj, temp, Info.Time);
+				Info.Obj.Position = getPositionOfTerrain(Info.Obj, newPosition, Info.Time);
 
 				return EState.eContinue;
 			}
