@@ -22,7 +22,7 @@ namespace EvreRa{
 		private Node[][] nodes;
 		private Vector2[] normDirs;
 		private Vector2[] offDirs;
-		private Vector2[] angles;
+		private Vector2[] headings;
 		private int fastest;
 		private int maxout;
 		public Vector3 desiredLocation;
@@ -33,8 +33,8 @@ namespace EvreRa{
 		/// <summary>
 		/// The six neighbours clockwise from +Z, so direction i+3 is the reverse of i. Odd columns
 		/// sit half a cell further along Z (see Map.convertToHexagons), so their diagonal
-		/// neighbours are one row up from those of even columns. angles holds each direction's
-		/// heading in the X,Z plane.
+		/// neighbours are one row up from those of even columns. headings holds each direction
+		/// as a unit vector in the X,Z plane.
 		/// </summary>
 		public FloodFillPath()
 		{
@@ -44,7 +44,7 @@ namespace EvreRa{
 			float length=(float)Math.Sqrt(0.75f*0.75f+0.5f*0.5f);
 			float x=0.75f/length;
 			float z=0.5f/length;
-			angles=new Vector2[]{new Vector2(0,1),new Vector2(x,z),new Vector2(x,-z),new Vector2(0,-1),new Vector2(-x,-z),new Vector2(-x,z)};
+			headings=new Vector2[]{new Vector2(0,1),new Vector2(x,z),new Vector2(x,-z),new Vector2(0,-1),new Vector2(-x,-z),new Vector2(-x,z)};
 		}
 		public Vector3 getDestination()
 		{
@@ -514,7 +514,7 @@ namespace EvreRa{
 		// face the direction of travel.
 		int revi=(besti+Directions/2)%Directions;
 
-		directions.Insert(0,angles[revi]);
+		directions.Insert(0,headings[revi]);
 		
 		return GetPath(i,bestx,bestz);
 			
