@@ -1907,8 +1907,8 @@ namespace EvreRa
 					}
 					else
 					{
-						float num = loc.NumberOfArmActuators();
-						modifier += 3-num;
+						float numActuators = loc.NumberOfArmActuators();
+						modifier += 3-numActuators;
 					}
 				}
 			}
