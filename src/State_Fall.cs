@@ -34,10 +34,10 @@ namespace EvreRa
 
 			// Sets the number of location roll slots. For example, weight 75 gives (7.5 + 1) / 5 =
 			// 1, plus 1 = 2.
-			int num = (int)((mech.Weight/10f + 1)/5);
-			num += 1;
+			int numSlots = (int)((mech.Weight/10f + 1)/5);
+			numSlots += 1;
 
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < numSlots; i++)
 			{
 				locationrolls1d.Add(Rand.Int1D6("falllocation1d" + i));
 				locationrolls2d.Add(Rand.Int2D6("falllocation2d" + i));
