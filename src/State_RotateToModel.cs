@@ -7,24 +7,24 @@ namespace EvreRa
 {
 	public class State_RotateToModel : State_RotateToDestination
 	{
-		int target = -1;
+		int followedModel = -1;
 
 		public State_RotateToModel(
-			Object Obj, int Dest, Mech.EModelIndex ModelIndex):
+			Object Obj, int FollowedModel, Mech.EModelIndex ModelIndex):
 		base(Obj, Vector3.Empty, ModelIndex)
 		{
-			target = Dest;
+			followedModel = FollowedModel;
 			Speed = 2;
 		}
 
 		public override State.EState Process(StateInfo Info)
 		{
-			if (target != -1)
+			if (followedModel != -1)
 			{
-				// Each frame this follows the current orientation of model index target.
+				// Each frame this follows the current orientation of model index followedModel.
 				// GetAmounts rewraps it. The base result is discarded and eNotBothered is always
 				// returned.
-				Destination = Info.Obj.GetOrient(target);
+				Destination = Info.Obj.GetOrient(followedModel);
 				GetAmounts(Info.Obj);
 
 				base.Process(Info);
