@@ -1789,7 +1789,6 @@ namespace EvreRa
 			}
 
 
-			// Calculate fall modifier..
 			calculateFallModifier();
 
 			// No jump jets left, no jumping.
