@@ -327,7 +327,7 @@ namespace EvreRa {
 				obj.DeInitialise();
 			}
 			ObjectList.Clear();
-			Object.Id = World.instance.ID + 1;
+			Object.NextId = World.instance.ID + 1;
 		}
 		public ArrayList ObjectList {
 			get {return objects;}

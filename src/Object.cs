@@ -24,7 +24,7 @@ namespace EvreRa
         private ERangeType rangeType = ERangeType.eShort;
         private int id = -1;
         private int type = (int)EType.eNone;
-        internal static int Id = 0;
+        internal static int NextId = 0;
         private int selectedIndex = -1;
         private bool dead = false;
         private bool collides = false;
@@ -74,7 +74,7 @@ namespace EvreRa
         {
             // Ids come from a static counter shared by all objects, so each new object takes the
             // next number; CopyFrom later overwrites it with the source's id.
-            id = Id++;
+            id = NextId++;
         }
 
         /// <summary>
