@@ -237,9 +237,9 @@ namespace EvreRa {
                         diff -= startPos;
                         diff.Normalize();
 
-                        Vector3 p1 = getTargetPosition(targ);
-                        Vector3 f1 = targ.GetFacing(Mech.EModelIndex.eTorso);
-                        float dot = Math.Abs(Vector3.Dot(diff, f1));
+                        Vector3 hitPosition = getTargetPosition(targ);
+                        Vector3 targetFacing = targ.GetFacing(Mech.EModelIndex.eTorso);
+                        float dot = Math.Abs(Vector3.Dot(diff, targetFacing));
 
                         targ.AI.Attacked(Firer);
 
@@ -251,7 +251,7 @@ namespace EvreRa {
                         DamageInfo di = new DamageInfo();
 
                         di.direction = diff;
-                        di.side = ((Mech)targ).getSide(dot, f1, diff, hitTable);
+                        di.side = ((Mech)targ).getSide(dot, targetFacing, diff, hitTable);
                         di.actualDamage = damage;
 
                         Log.Damage damageEvent = null;
@@ -264,7 +264,7 @@ namespace EvreRa {
                             damageEvent.missileID = ID;
                             damageEvent.firer = firer;
                             damageEvent.amount = damage;
-                            damageEvent.position = p1;
+                            damageEvent.position = hitPosition;
                             damageEvent.damageInfo = di;
                             Log.instance.AddItem(damageEvent);
                         }
@@ -275,7 +275,7 @@ namespace EvreRa {
                             if (damageEvent != null && Online.instance.GameType == Online.EType.eHost)
                                 Network.instance.Send(damageEvent.ConvertToNetworkPacket());
                         } else {
-                            targ.ApplyDamage(damage, p1, di);
+                            targ.ApplyDamage(damage, hitPosition, di);
                         }
                     }
                     killYourself();
