@@ -720,9 +720,9 @@ namespace EvreRa
 			if (path != null)
 			{
 				bool jumping = false;
-				Vector3 last = Map.convertToHexagons((Vector3)path.path[0]);
+				Vector3 start = Map.convertToHexagons((Vector3)path.path[0]);
 				Vector3 end = Map.convertToHexagons((Vector3)path.path[path.path.Count-1]);
-				if (Map.getLOSCost(last, end) >= 1000)
+				if (Map.getLOSCost(start, end) >= 1000)
 				{
 					jumping = true;
 				}
@@ -736,7 +736,7 @@ namespace EvreRa
 				}
 				else
 				{
-					list.Add(last);
+					list.Add(start);
 					list.Add(end);
 				}
 			}
