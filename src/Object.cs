@@ -761,15 +761,15 @@ namespace EvreRa
                     // range. The score is shots times projectile damage, and ties go to long.
                     if ( weapon.MinRange > 0 || weapon.LongRange >= 10 )
                     {
-                        WeaponRangeTypes[ 1 ] += weapon.MaxShots * Missile.Damage( weapon.Projectile );
+                        WeaponRangeTypes[ (int)ERangeType.eLong ] += weapon.MaxShots * Missile.Damage( weapon.Projectile );
                     }
                     else
                     {
-                        WeaponRangeTypes[ 0 ] += weapon.MaxShots * Missile.Damage( weapon.Projectile );
+                        WeaponRangeTypes[ (int)ERangeType.eShort ] += weapon.MaxShots * Missile.Damage( weapon.Projectile );
                     }
                 }
             }
-            if ( WeaponRangeTypes[ 0 ] > WeaponRangeTypes[ 1 ] )
+            if ( WeaponRangeTypes[ (int)ERangeType.eShort ] > WeaponRangeTypes[ (int)ERangeType.eLong ] )
             {
                 rangeType = ERangeType.eShort;
             }
